@@ -1,0 +1,49 @@
+using Brarinex.App.ViewModels;
+using MvvmHelpers.Commands;
+using Plugin.InputKit.Shared.Controls;
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Brarinex.App
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ChangePasswordPage : ContentPage
+	{
+        private ChangePasswordViewModel viewModel;
+
+        public ChangePasswordPage(bool isForceReset)
+        {
+            InitializeComponent();
+
+            viewModel = new ChangePasswordViewModel(isForceReset);
+            BindingContext = viewModel;
+
+            // Keeps the badge in step after the cart closes; the subscription is never removed, so
+            // it lives as long as this page object.
+            MessagingCenter.Subscribe<App>((App)Xamarin.Forms.Application.Current, "ShoppingCartClosed", (sender) =>
+            {
+                UpdateCartCount();
+            });
+
+            viewModel.CheckIsCustomerLogin();
+            viewModel.GetCurrentCustomer();
+            viewModel.GetCurrentUser();
+        }
+
+        private async void UpdateCartCount()
+        {
+            await viewModel.UpdateShoppingCartCount();
+        }
+
+        /// <summary>
+        /// Swallows the hardware back press: base runs but returning true keeps the page open, so
+        /// leaving only goes through ReturnCommand in the title bar.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            base.OnBackButtonPressed();
+            return true;
+        }
+	}
+}

@@ -1,0 +1,15 @@
+namespace Brarinex.App.Model
+{
+    /// <summary>
+    /// ToString returns Name so pickers and lists show the name.
+    /// </summary>
+    public class FoosModel
+    {
+        public string Name { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brarinex.App.Model
+{
+    /// <summary>
+    /// Carries only the order number to look up.
+    /// </summary>
+    public class GetOrderOaram
+    {
+        public string OrderNo { get; set; }
+    }
+}

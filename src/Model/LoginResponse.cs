@@ -1,0 +1,7 @@
+namespace Brarinex.App.Model
+{
+    public class LoginResponse
+    {
+        public string UserType { get; set; }
+    }
+}

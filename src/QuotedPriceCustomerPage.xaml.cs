@@ -1,0 +1,74 @@
+using System;
+using Plugin.InputKit.Shared.Controls;
+using Xamarin.CommunityToolkit.Behaviors;
+using Xamarin.CommunityToolkit.Converters;
+using Xamarin.CommunityToolkit.Core;
+using Xamarin.CommunityToolkit.Effects;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.CommunityToolkit.Helpers;
+using Xamarin.CommunityToolkit.Markup;
+using Xamarin.CommunityToolkit.ObjectModel;
+using Xamarin.CommunityToolkit.Selectors;
+using Xamarin.CommunityToolkit.UI.Views;
+using Xamarin.CommunityToolkit.UI.Views.Options;
+using Brarinex.App.ViewModels;
+using static Xamarin.Essentials.Permissions;
+using Plugin.FirebasePushNotification;
+using static Brarinex.App.ViewModels.OrderDetailPageViewModel;
+using Rg.Plugins.Popup.Services;
+using FFImageLoading.Forms;
+using Brarinex.App.Model;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Brarinex.App
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class QuotedPriceCustomerPage : ContentPage
+    {
+        /// <summary>
+        /// Code-behind for the customer picker used for price quotes. The view model is created
+        /// here and set as BindingContext, so every binding in the XAML, including the
+        /// RelativeSource ancestor bindings, resolves against this one instance.
+        /// </summary>
+        private QuotedPriceCustomerViewModel viewModel;
+        public QuotedPriceCustomerPage()
+        {
+            InitializeComponent();
+            viewModel = new QuotedPriceCustomerViewModel();
+            BindingContext = viewModel;
+            viewModel.GetCusomers();
+
+            // The subscription is never removed, so the callback keeps this page reachable and
+            // keeps firing after the page leaves the stack.
+            MessagingCenter.Subscribe<App>(App.Current, "ShoppingCartClosed", new Action<App>((sender) =>
+            {
+                this.UpdateCartCount();
+            }));
+        }
+
+        /// <summary>
+        /// The cart is cleared each time the page shows, not only on first load, so any quote items
+        /// left from earlier are dropped on return.
+        /// </summary>
+        protected override async void OnAppearing()
+        {
+            viewModel.CheckCanEditDeliveryDays();
+            base.OnAppearing();
+            await viewModel.ClearQuoteCart();
+        }
+
+        private async void UpdateCartCount()
+        {
+            await viewModel.UpdateShoppingCartCount();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // Returning true marks the hardware back press as handled. The return arrow in the
+            // title view, bound to ReturnCommand, is the way off this page.
+            base.OnBackButtonPressed();
+            return true;
+        }
+    }
+}
