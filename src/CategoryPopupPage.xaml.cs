@@ -1,4 +1,5 @@
 using Brarinex.App.Model;
+using Brarinex.App.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using System;
 using Xamarin.Forms;

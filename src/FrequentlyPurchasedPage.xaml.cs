@@ -32,6 +32,7 @@ namespace Brarinex.App
 
         private async void UpdateCategory()
         {
+            viewModel.CurrentPageIndex = 0;
             await viewModel.GetCommonProducts();
         }
 
@@ -87,7 +88,7 @@ namespace Brarinex.App
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Runs on every keystroke in any row's quantity entry.
-            viewModel.ProductCountChandCommand();
+            viewModel.ProductCountChandCommand((sender as Entry)?.BindingContext as Model.Product);
         }
     }
 }

@@ -6,7 +6,6 @@ using Brarinex.App.Converter;
 
 namespace Brarinex.App
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class HistoricalOrdersPage : ContentPage
 	{
 		/// <summary>
@@ -334,7 +333,7 @@ namespace Brarinex.App
 			// The item template loader gets this page and every ancestor of the CollectionView,
 			// innermost first, so a template built later can reach them; if the nesting below
 			// changes, this array must change to match.
-			var templateLoader = new ae
+			var templateLoader = new HistoryOrderItemTemplate
 			{
 				root = this,
 				parentValues = new object[] { historyOrderTemplate, historyOrderView, listLayout, scrollContent, scrollView, rootLayout, this }

@@ -1,7 +1,4 @@
-using Brarinex.App.SQLite;
 using Brarinex.App.ViewModels;
-using Brarinex.App.ViewModels.DataManage;
-using Brarinex.App.ViewModels.Service;
 using System;
 using Xamarin.Forms;
 

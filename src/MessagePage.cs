@@ -10,7 +10,6 @@ using Plugin.DeviceInfo;
 using FirebasePushNotification = Plugin.FirebasePushNotification.CrossFirebasePushNotification;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
-using Brarinex.App.Common;
 
 namespace Brarinex.App
 {

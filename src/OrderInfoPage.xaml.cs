@@ -6,8 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
 using Brarinex.App.Model;
-using Brarinex.App.Common;
-using Brarinex.App.Services;
 using Brarinex.App.ViewModels;
 using Plugin.DeviceInfo;
 using Rg.Plugins.Popup.Services;

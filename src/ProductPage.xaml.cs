@@ -39,6 +39,7 @@ namespace Brarinex.App
             this.viewModel.SelectedProduct = null;
             base.OnAppearing();
 
+            this.viewModel.Init();
             await this.viewModel.GetProducts(); 
 
             await this.viewModel.GetCurrentCustomer();
@@ -75,7 +76,7 @@ namespace Brarinex.App
 
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            this.viewModel.ProductCountChandCommand();
+            this.viewModel.ProductCountChandCommand((sender as Entry)?.BindingContext as Product);
         }
     }
 }

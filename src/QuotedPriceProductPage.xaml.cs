@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 
 using Brarinex.App.Model;
-using Brarinex.App.Helpers;
-using Brarinex.App.Services;
 using Brarinex.App.ViewModels;
 
 namespace Brarinex.App

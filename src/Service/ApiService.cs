@@ -17,7 +17,7 @@ namespace Brarinex.App.Service
         {
             // The path ends in "/", so relative request URLs are appended after WebApi rather than
             // replacing its last segment.
-            BaseUrl = "https://api.example/WebApi/";
+            BaseUrl = Environment.GetEnvironmentVariable("BRARINEX_API_URL") ?? "https://api.example/WebApi/";
             client = new HttpClient
             {
                 BaseAddress = new Uri(BaseUrl),

@@ -1,4 +1,5 @@
 using Brarinex.App.Model;
+using Brarinex.App.Service;
 using MvvmHelpers;
 using MvvmHelpers.Commands;
 using System;

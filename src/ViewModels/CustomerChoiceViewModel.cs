@@ -14,7 +14,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Application = Xamarin.Forms.Application;
-using Brarinex.App.Views;
 using Brarinex.App.Model;
 using Rg.Plugins.Popup.Services;
 
@@ -548,6 +547,7 @@ namespace Brarinex.App.ViewModels
         public async Task GetTwoTypeCustomerLists()
         {
             IsBusy = true;
+            Init();
 
             await ShowLoading();
             await GetSalNoxAndIsComm();

@@ -1,6 +1,5 @@
 using Brarinex.App.Model;
 using Brarinex.App.Service;
-using Brarinex.App.Views;
 using MvvmHelpers;
 using MvvmHelpers.Commands;
 using System;

@@ -3,7 +3,6 @@ using MvvmHelpers.Commands;
 using Brarinex.App.Model;
 using Brarinex.App.Models;
 using Brarinex.App.Service;
-using Brarinex.App.Views;
 using Brarinex.App.ViewModels;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
@@ -209,8 +208,7 @@ namespace Brarinex.App.ViewModels
 
             IsBusy = true;
             CurrentPageIndex = 0;
-            // Filtering does not reset IsNoDataToLoad, so after the end of one result set,
-            // load-more stays off for the new filter until a refresh.
+            IsNoDataToLoad = false;
             HistoryOrderList.Clear();
             await InitHistoryOrderPageData();
             IsBusy = false;
@@ -377,6 +375,7 @@ namespace Brarinex.App.ViewModels
         public void ResetList()
         {
             CurrentPageIndex = 0;
+            IsNoDataToLoad = false;
             if (HistoryOrderList != null)
             {
                 HistoryOrderList.Clear();

@@ -125,7 +125,7 @@ namespace Brarinex.App.ViewModels
             {
                 if (IsRemember)
                 {
-                    if (!keepAccount.Equals(Account))
+                    if (!keepAccount.Equals(value))
                     {
                         Passwd = string.Empty;
                         keepPwd = string.Empty;

@@ -208,7 +208,7 @@ namespace Brarinex.App.ViewModels
                         MSG_TITLE = result.PopNews.TITLE,
                         MSG_BODY = result.PopNews.CONTENT,
                         UP_DATE = result.PopNews.UPDATE_TIME.Value.ToString("yyyy/MM/dd"),
-                        CUST_NOX = this.custId,
+                        CUST_NOX = paramX.CUST_ID,
                         MSG_ID = result.PopNews.POPNEWS_GUID
                     };
                     await PopupNavigation.Instance.PushAsync(new PopNewsPopupPage(newMsg), true);

@@ -1,6 +1,5 @@
 using Brarinex.App.Model;
 using Brarinex.App.Service;
-using Brarinex.App.Views;
 using MvvmHelpers;
 using MvvmHelpers.Commands;
 using Rg.Plugins.Popup.Services;
@@ -187,7 +186,7 @@ namespace Brarinex.App.ViewModels
                 return;
             }
 
-            if (this.IsRefreshing)
+            if (this.IsRefreshing || CurrentPageIndex == 0)
             {
                 this.MessageList.Clear();
             }
@@ -253,6 +252,8 @@ namespace Brarinex.App.ViewModels
         public async Task UpdateUI()
         {
             await ShowLoading();
+            CurrentPageIndex = 0;
+            IsNoDataToLoad = false;
 
             Task t1 = Task.Run(async () =>
             {

@@ -5,8 +5,6 @@ using Brarinex.App.Model;
 using Brarinex.App.Service;
 using MvvmHelpers.Commands;
 using Rg.Plugins.Popup.Services;
-using Xamarin.CommunityToolkit.Core;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace Brarinex.App.ViewModels

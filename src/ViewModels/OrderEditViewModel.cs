@@ -6,8 +6,6 @@ using Brarinex.App.Service;
 using MvvmHelpers;
 using MvvmHelpers.Commands;
 using Rg.Plugins.Popup.Services;
-using Xamarin.CommunityToolkit.Core;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace Brarinex.App.ViewModels

@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using Brarinex.App.Model;
 using Brarinex.App.Service;
 using MvvmHelpers.Commands;
-using Xamarin.CommunityToolkit.Core;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace Brarinex.App.ViewModels

@@ -16,8 +16,6 @@ namespace Brarinex.App.ViewModels
     using Brarinex.App;
     using Brarinex.App.Models;
     using Brarinex.App.Cores;
-    using Brarinex.App.Views;
-    using Brarinex.App.Views.Home;
 
     /// <summary>
     /// View model for the order confirmation page, used both to create a new order from the cart
@@ -367,6 +365,7 @@ namespace Brarinex.App.ViewModels
                         //有錯誤訊息代表回傳的時間不對，所以刷新時間
                         dateList = new List<DateTime>();
                         UndevDayList = new ObservableRangeCollection<string>();
+                        IsBusy = false;
                         await GetUndevdaysPicker();
                         return;
                     }
@@ -383,7 +382,7 @@ namespace Brarinex.App.ViewModels
                     //訂單提交成功後，刪除購物車
                     await _shoppingCartDetailService.Clear();
                     await _shoppingCartService.Clear();
-                    await Application.Current.MainPage.Navigation.PushAsync(new OrderCompletePage(result, DsplaySaleDate));
+                    await Application.Current.MainPage.Navigation.PushAsync(new OrderInfoCheckPage(result, DsplaySaleDate));
                     return;
                 }
                 await HideLoading();

@@ -9,7 +9,6 @@ namespace Brarinex.App.ViewModels
     using Rg.Plugins.Popup.Services;
     using System.Threading.Tasks;
     using Brarinex.App.Cores;
-    using Brarinex.App.Views;
 
     public class PopNewsViewModel : ViewModelBase
     {

@@ -162,7 +162,7 @@ namespace Brarinex.App.ViewModels
                     };
 
                     QuoteCartMainService _QuoteCartMainService = new QuoteCartMainService();
-                    var cartMain = await _QuoteCartMainService.AddQuoteCart(quoteCart);
+                    await _QuoteCartMainService.AddQuoteCart(quoteCart);
 
                     QuoteCartDetailService _QuoteCartDetailService = new QuoteCartDetailService();
                     // Updates an existing line for this product or adds a new one, so each product

@@ -1,4 +1,3 @@
-using Brarinex.App.Const;
 using Brarinex.App.Model;
 using Brarinex.App.Models;
 using Brarinex.App.Service;
@@ -113,12 +112,11 @@ namespace Brarinex.App.ViewModels
         }
 
         /// <summary>
-        /// Writes the quantity the user entered into the cart line of the selected product. Nothing
+        /// Writes the quantity the user entered into the cart line of the product typed in. Nothing
         /// happens when the product is at 999 or is not in the cart.
         /// </summary>
-        public async void ProductCountChandCommand()
+        public async void ProductCountChandCommand(Product p)
         {
-            Product p = this.SelectedProduct;
             if (p == null || p.Count == 999)
             {
                 return;

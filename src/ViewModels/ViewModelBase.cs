@@ -13,7 +13,6 @@ using Brarinex.App.Models;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Command = MvvmHelpers.Commands.Command;
 
 namespace Brarinex.App.ViewModels
