@@ -109,14 +109,19 @@ namespace Brarinex.Host
         /// SQLite calls, gets that long to post its continuation), or until <paramref name="cap"/> has
         /// passed. Returns false on the cap.
         /// </summary>
-        public bool WaitIdle(TimeSpan quiet, TimeSpan cap)
+        public bool WaitIdle(TimeSpan quiet, TimeSpan cap) => WaitIdle(quiet, cap, () => false);
+
+        /// <summary>As above; while <paramref name="awaitingUser"/> holds (a dialog is open) the app's
+        /// pending async methods wait for the user, not for work, and do not count as busy.</summary>
+        public bool WaitIdle(TimeSpan quiet, TimeSpan cap, Func<bool> awaitingUser)
         {
             if (Thread.CurrentThread == MainThread) throw new InvalidOperationException("WaitIdle from the main thread would never settle");
             var total = Stopwatch.StartNew();
             var calm = Stopwatch.StartNew();
             while (true)
             {
-                bool busy = queue.Count > 0 || Volatile.Read(ref running) == 1 || Volatile.Read(ref httpInFlight) > 0;
+                bool busy = queue.Count > 0 || Volatile.Read(ref running) == 1 || Volatile.Read(ref httpInFlight) > 0
+                    || (YoungAsyncVoid() && !awaitingUser());
                 if (busy) calm.Restart();
                 else if (calm.Elapsed >= quiet) return true;
                 if (total.Elapsed >= cap) return false;
@@ -200,10 +205,25 @@ namespace Brarinex.Host
         }
 
         /// <summary>The main thread's SynchronizationContext: what is posted to it runs on the main thread.</summary>
+        // Start times of the async void methods begun on the main thread that have not ended yet
+        // (the app's event handlers, OnAppearing and commands, awaiting SQLite or the server).
+        readonly List<DateTime> asyncVoid = new List<DateTime>();
+
+        /// <summary>
+        /// True while an async void method begun less than 5 s ago is still running; longer ones
+        /// (OrderInfoPage's 30-minute timeout) do not hold the screen back.
+        /// </summary>
+        bool YoungAsyncVoid()
+        {
+            lock (asyncVoid) return asyncVoid.Any(start => DateTime.UtcNow - start < TimeSpan.FromSeconds(5));
+        }
+
         sealed class MainLoopContext : SynchronizationContext
         {
             readonly ConsolePlatform platform;
             public MainLoopContext(ConsolePlatform platform) => this.platform = platform;
+            public override void OperationStarted() { lock (platform.asyncVoid) platform.asyncVoid.Add(DateTime.UtcNow); }
+            public override void OperationCompleted() { lock (platform.asyncVoid) platform.asyncVoid.RemoveAt(platform.asyncVoid.Count - 1); }
             public override void Post(SendOrPostCallback d, object state) => platform.Post(() => d(state));
             public override void Send(SendOrPostCallback d, object state) => platform.Invoke(() => d(state));
             public override SynchronizationContext CreateCopy() => this;

@@ -159,7 +159,7 @@ namespace Brarinex.Host
         }
 
         /// <summary>Waits until the app settles (see <see cref="ConsolePlatform.WaitIdle"/>); false if it was still busy at the cap.</summary>
-        public bool Settle() => Platform.WaitIdle(Quiet, Cap);
+        public bool Settle() => Platform.WaitIdle(Quiet, Cap, () => PendingDialog != null);
 
         /// <summary>Runs one command (see <see cref="Help"/>), lets the app settle and returns the screen, after a line saying why if the command could not be done.</summary>
         public string Execute(string command)
