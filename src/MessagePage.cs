@@ -39,8 +39,8 @@ namespace Brarinex.App
         protected async override void OnAppearing()
         {
             base.OnAppearing();
-            await UpdateUI();
             await viewModel.GetCurrentCustomer();
+            await UpdateUI();
         }
 
         private async Task UpdateUI()

@@ -221,10 +221,12 @@ namespace Brarinex.App.ViewModels
                 };
 
                 // Page 0 clears the list here, before the request, so every caller that resets
-                // CurrentPageIndex to 0 starts from an empty list even when the request fails.
+                // CurrentPageIndex to 0 starts from an empty list, with paging open again, even when
+                // the request fails.
                 if (CurrentPageIndex == 0)
                 {
                     Products.Clear();
+                    IsNoCommonDataToLoad = false;
                 }
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<ProductListInfo>>("api/Product/postCommonProductListByStorCdxAndCustNox", request);
                 if (result != null && result != null)
@@ -234,7 +236,7 @@ namespace Brarinex.App.ViewModels
                 else
                 {
                     // Only a null response sets this flag; after that LoadMoreCommonProducts does
-                    // nothing until a search, a category change or InitPageData resets it.
+                    // nothing until a fetch of page 0 resets it.
                     IsNoCommonDataToLoad = true;
                     return null;
                 }

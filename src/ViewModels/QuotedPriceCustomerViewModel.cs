@@ -155,6 +155,11 @@ namespace Brarinex.App.ViewModels
         {
             try
             {
+                // The page asks for page 0 from its constructor, before the base constructor's
+                // unawaited GetCurrentUser has filled CurrentUser.
+                if (CurrentUser == null)
+                    await GetCurrentUser();
+
                 GetCustomerListRequest getQuotedPriceProduct = new GetCustomerListRequest()
                 {
                     SALE_MAN = CurrentUser?.ACCOUNT,

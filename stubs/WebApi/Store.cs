@@ -363,14 +363,18 @@ public class Store
         return Page(ProductsMatching(r.KEYWORD).Select(p => Info(p, c)), r.PAGEINDEX);
     }
 
-    /// <summary>The customer's usual products in its own order, by KEYWORD and CATEGORY (none: all).</summary>
+    /// <summary>
+    /// The customer's usual products in its own order, by KEYWORD and CATEGORY (none: all); a product
+    /// whose category was cleared (inactive) is not listed until that slot is named again.
+    /// </summary>
     public List<ProductListInfo> UsualList(GetProductModelRequest r)
     {
         var c = Cust(r.CUST_ID, r.STOR_CDX, r.CUST_NOX);
         var cats = (r.CATEGORY ?? new()).Where(x => !string.IsNullOrEmpty(x)).ToList();
+        var active = Categories(c).Where(x => x.IS_ACTIVE).Select(x => x.CATEGORY_ID).ToHashSet(StringComparer.OrdinalIgnoreCase);
         var ids = ProductsMatching(r.KEYWORD).Select(p => p.PART_NOX).ToHashSet(StringComparer.OrdinalIgnoreCase);
         return Page(UsualOf(c)
-            .Where(u => !string.IsNullOrEmpty(u.CATEGORY_ID) && (cats.Count == 0 || cats.Any(k => Eq(k, u.CATEGORY_ID))) && ids.Contains(u.PART_NOX))
+            .Where(u => active.Contains(u.CATEGORY_ID ?? "") && (cats.Count == 0 || cats.Any(k => Eq(k, u.CATEGORY_ID))) && ids.Contains(u.PART_NOX))
             .Select(u => Info(Prod(u.PART_NOX), c)), r.PAGEINDEX);
     }
 
