@@ -22,7 +22,6 @@ namespace Brarinex.Host
         static ConsolePlatform current;
 
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
-        readonly MainLoopContext context;
         int running;          // 1 while the main thread runs a work item
         int httpInFlight;     // HTTP requests of this process that have not answered yet
 
@@ -41,7 +40,6 @@ namespace Brarinex.Host
 
         ConsolePlatform()
         {
-            context = new MainLoopContext(this);
             MainThread = new Thread(Loop) { IsBackground = true, Name = "Xamarin.Forms main" };
             MainThread.Start();
             HttpWatch.Start(this);
@@ -64,9 +62,11 @@ namespace Brarinex.Host
 
         void Loop()
         {
-            SynchronizationContext.SetSynchronizationContext(context);
             foreach (var work in queue.GetConsumingEnumerable())
             {
+                // A context of its own per work item, so that the async void methods begun in it are
+                // told apart from others when they end.
+                SynchronizationContext.SetSynchronizationContext(new MainLoopContext(this));
                 Interlocked.Exchange(ref running, 1);
                 try { work(); }
                 catch (Exception e) { Report(e); }
@@ -205,9 +205,10 @@ namespace Brarinex.Host
         }
 
         /// <summary>The main thread's SynchronizationContext: what is posted to it runs on the main thread.</summary>
-        // Start times of the async void methods begun on the main thread that have not ended yet
-        // (the app's event handlers, OnAppearing and commands, awaiting SQLite or the server).
-        readonly List<DateTime> asyncVoid = new List<DateTime>();
+        // The async void methods begun on the main thread that have not ended yet (the app's event
+        // handlers, OnAppearing and commands, awaiting SQLite or the server): per work item's context,
+        // how many and when the first began.
+        readonly Dictionary<MainLoopContext, (DateTime Start, int Count)> asyncVoid = new Dictionary<MainLoopContext, (DateTime, int)>();
 
         /// <summary>
         /// True while an async void method begun less than 5 s ago is still running; longer ones
@@ -215,15 +216,27 @@ namespace Brarinex.Host
         /// </summary>
         bool YoungAsyncVoid()
         {
-            lock (asyncVoid) return asyncVoid.Any(start => DateTime.UtcNow - start < TimeSpan.FromSeconds(5));
+            lock (asyncVoid) return asyncVoid.Values.Any(v => DateTime.UtcNow - v.Start < TimeSpan.FromSeconds(5));
         }
 
         sealed class MainLoopContext : SynchronizationContext
         {
             readonly ConsolePlatform platform;
             public MainLoopContext(ConsolePlatform platform) => this.platform = platform;
-            public override void OperationStarted() { lock (platform.asyncVoid) platform.asyncVoid.Add(DateTime.UtcNow); }
-            public override void OperationCompleted() { lock (platform.asyncVoid) platform.asyncVoid.RemoveAt(platform.asyncVoid.Count - 1); }
+            public override void OperationStarted()
+            {
+                lock (platform.asyncVoid)
+                    platform.asyncVoid[this] = platform.asyncVoid.TryGetValue(this, out var v) ? (v.Start, v.Count + 1) : (DateTime.UtcNow, 1);
+            }
+            public override void OperationCompleted()
+            {
+                lock (platform.asyncVoid)
+                {
+                    if (!platform.asyncVoid.TryGetValue(this, out var v)) return;
+                    if (v.Count > 1) platform.asyncVoid[this] = (v.Start, v.Count - 1);
+                    else platform.asyncVoid.Remove(this);
+                }
+            }
             public override void Post(SendOrPostCallback d, object state) => platform.Post(() => d(state));
             public override void Send(SendOrPostCallback d, object state) => platform.Invoke(() => d(state));
             public override SynchronizationContext CreateCopy() => this;

@@ -42,15 +42,14 @@ namespace Brarinex.App
 
             base.OnAppearing ();
 
-            // InitPageData is queued to the main thread and not awaited here, so
-            // GetCurrentCustomer below may run before it finishes.
+            // 看目前有沒有登入
+            await viewModel.GetCurrentCustomer();
+
+            // InitPageData is queued to the main thread and not awaited here.
             Device.BeginInvokeOnMainThread(async () =>
             {
                 await viewModel.InitPageData();
             });
-
-            // 看目前有沒有登入
-            await viewModel.GetCurrentCustomer();
         }
 
         private async void CheckProductUpdate()

@@ -69,9 +69,9 @@ namespace Brarinex.App
         {
             base.OnAppearing();
 
-            UpdateOderList();
-
             await viewModel.GetCurrentCustomer();
+
+            UpdateOderList();
         }
 
         private async void UpdateCartCount()

@@ -39,10 +39,10 @@ namespace Brarinex.App
             this.viewModel.SelectedProduct = null;
             base.OnAppearing();
 
+            await this.viewModel.GetCurrentCustomer();
+
             this.viewModel.Init();
             await this.viewModel.GetProducts(); 
-
-            await this.viewModel.GetCurrentCustomer();
         }
 
         private async void CheckProductUpdate()

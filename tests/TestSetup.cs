@@ -46,12 +46,14 @@ namespace Brarinex.Tests
         }
 
         /// <summary>
-        /// A fresh server, no remembered sign-in, and the app started on its sign-in page.
+        /// A fresh server, no remembered sign-in, an empty shopping cart, and the app started on its sign-in page.
         /// </summary>
         public static Driver StartApp()
         {
             FreshServer();
             File.Delete(Path.Combine(Environment.GetEnvironmentVariable("BRARINEX_DATA_DIR"), "preferences.txt"));
+            new Brarinex.App.Service.ShoppingCartDetailService().Clear().GetAwaiter().GetResult();
+            new Brarinex.App.Service.ShoppingCartMainService().Clear().GetAwaiter().GetResult();
             var driver = new Driver { Strict = true };
             driver.Start();
             return driver;

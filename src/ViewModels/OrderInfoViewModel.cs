@@ -188,10 +188,7 @@ namespace Brarinex.App.ViewModels
                         await Application.Current.MainPage.DisplayAlert("錯誤", result.ErrorMessage ?? "", "關閉");
                         //有錯誤訊息代表回傳的時間不對，所以刷新時間
                         dateList = new List<DateTime>();
-                        // Assigns a new collection instead of clearing the old one, so a view
-                        // bound to the old instance sees the change only if ViewModelBase raises a
-                        // change for this property.
-                        UndevDayList = new ObservableRangeCollection<string>();
+                        UndevDayList.Clear();
                         await GetUndevdaysPicker();
                         return;
                     }
@@ -364,7 +361,7 @@ namespace Brarinex.App.ViewModels
                         await Application.Current.MainPage.DisplayAlert("錯誤", result.ErrorMessage ?? "", "關閉");
                         //有錯誤訊息代表回傳的時間不對，所以刷新時間
                         dateList = new List<DateTime>();
-                        UndevDayList = new ObservableRangeCollection<string>();
+                        UndevDayList.Clear();
                         IsBusy = false;
                         await GetUndevdaysPicker();
                         return;
@@ -379,9 +376,7 @@ namespace Brarinex.App.ViewModels
                         DsplaySaleDate = dateList[dateIndex];
                     }
 
-                    //訂單提交成功後，刪除購物車
-                    await _shoppingCartDetailService.Clear();
-                    await _shoppingCartService.Clear();
+                    await HideLoading();
                     await Application.Current.MainPage.Navigation.PushAsync(new OrderInfoCheckPage(result, DsplaySaleDate));
                     return;
                 }
@@ -644,9 +639,10 @@ namespace Brarinex.App.ViewModels
 
                 if (IsEditMode && SelectedEditOrder != null)
                 {
-                    // The stored sale date is yyyyMMdd. If no offered date matches it,
-                    // SelectedDateText becomes null and saving falls back to today.
-                    DateTime date = DateTime.ParseExact(SelectedEditOrder.SALE_DTE, "yyyyMMdd", null, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
+                    // The stored sale date is yyyyMMdd, or yyyy/MM/dd once UpdateOrder has tried a
+                    // date. If no offered date matches it, SelectedDateText becomes null and saving
+                    // falls back to today.
+                    DateTime date = DateTime.ParseExact(SelectedEditOrder.SALE_DTE, new[] { "yyyyMMdd", "yyyy/MM/dd" }, null, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
                     string saleDateStr = date.ToString("yyyy/MM/dd");
 
                     string? normalSaleDateVM = UndevDayList.FirstOrDefault(m => m.Contains(saleDateStr));

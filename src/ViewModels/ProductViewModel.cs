@@ -113,11 +113,11 @@ namespace Brarinex.App.ViewModels
 
         /// <summary>
         /// Writes the quantity the user entered into the cart line of the product typed in. Nothing
-        /// happens when the product is at 999 or is not in the cart.
+        /// happens when the product is not in the cart.
         /// </summary>
         public async void ProductCountChandCommand(Product p)
         {
-            if (p == null || p.Count == 999)
+            if (p == null)
             {
                 return;
             }

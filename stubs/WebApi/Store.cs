@@ -640,19 +640,22 @@ public class Store
         };
     }
 
-    /// <summary>The customer's orders (never "W"), newest first, by order date, status and product name.</summary>
+    /// <summary>
+    /// The customer's orders, newest first, by order date, status and product name. Orders not yet
+    /// confirmed ("W") are among them, and with a KEYWORD an order comes once per matching line, as a
+    /// join on the lines gives: the app hides "W" rows and collapses rows of one DOCX_NOX.
+    /// </summary>
     public List<HistoryOrderInfo> History(GetHistoryOrderParam r)
     {
         var c = Cust(r.CUST_ID, r.STOR_CDX, r.CUST_NOX);
         string from = ParseDate(r.START_DTE) is DateTime f ? D8(f) : null, to = ParseDate(r.END_DTE) is DateTime t ? D8(t) : null;
         var names = ProductsMatching(r.KEYWORD).Select(p => p.PART_NOX).ToHashSet(StringComparer.OrdinalIgnoreCase);
         return Page(OrdersOf(c)
-            .Where(o => o.DOCX_STS != "W"
-                        && (from == null || string.CompareOrdinal(o.DOCX_DTE, from) >= 0)
+            .Where(o => (from == null || string.CompareOrdinal(o.DOCX_DTE, from) >= 0)
                         && (to == null || string.CompareOrdinal(o.DOCX_DTE, to) <= 0)
-                        && (string.IsNullOrEmpty(r.DOCX_STS) || Eq(o.DOCX_STS, r.DOCX_STS))
-                        && (string.IsNullOrWhiteSpace(r.KEYWORD) || o.l_List_CTB_APP_SSWOD.Any(l => names.Contains(l.PART_NOX))))
+                        && (string.IsNullOrEmpty(r.DOCX_STS) || Eq(o.DOCX_STS, r.DOCX_STS)))
             .OrderByDescending(o => o.DOCX_DTE).ThenByDescending(o => o.DOCX_NOX)
+            .SelectMany(o => string.IsNullOrWhiteSpace(r.KEYWORD) ? new[] { o } : o.l_List_CTB_APP_SSWOD.Where(l => names.Contains(l.PART_NOX)).Select(_ => o))
             .Select(o => As<HistoryOrderInfo>(o)), r.PAGEINDEX);
     }
 
