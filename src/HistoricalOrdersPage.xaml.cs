@@ -18,24 +18,6 @@ namespace Brarinex.App
 
             BindingContext = viewModel;
 
-            // Subscriptions are keyed to Application.Current as sender; a message sent with any
-            // other sender object is not delivered here.
-            MessagingCenter.Subscribe<App>(Application.Current, "UpdateHistoryOrderList", (App sender) =>
-            {
-                UpdateOderList();
-            });
-
-            MessagingCenter.Subscribe<App>(Application.Current, "ShoppingCartClosed", (App sender) =>
-            {
-                UpdateCartCount();
-            });
-
-
-            MessagingCenter.Subscribe<App>(Application.Current, "OrderEditPopupClosed", (App sender) =>
-            {
-                OrderEditPopupClosed();
-            });
-
             viewModel.ShowCurrentUser();
         }
 
@@ -69,9 +51,36 @@ namespace Brarinex.App
         {
             base.OnAppearing();
 
+            // Subscribed while the page is shown, with the page as subscriber, so a page left
+            // behind is neither kept alive nor reloaded by later messages.
+            MessagingCenter.Subscribe<App>(this, "UpdateHistoryOrderList", (App sender) =>
+            {
+                UpdateOderList();
+            });
+
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (App sender) =>
+            {
+                UpdateCartCount();
+            });
+
+
+            MessagingCenter.Subscribe<App>(this, "OrderEditPopupClosed", (App sender) =>
+            {
+                OrderEditPopupClosed();
+            });
+
             await viewModel.GetCurrentCustomer();
 
             UpdateOderList();
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<App>(this, "UpdateHistoryOrderList");
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
+            MessagingCenter.Unsubscribe<App>(this, "OrderEditPopupClosed");
+
+            base.OnDisappearing();
         }
 
         private async void UpdateCartCount()

@@ -142,6 +142,31 @@ namespace Brarinex.Tests
         }
 
         [Fact]
+        public void AHistoryPageLeftEarlierDoesNotReloadWhenAnOrderIsCancelledOnALaterOne()
+        {
+            var (driver, left) = History();
+            using var _ = driver;
+            driver.Execute("tap return_btn.png");
+            var (__, vm) = History(driver);
+            driver.Execute("tap CollectionView 0");
+            driver.Execute("tap 作廢訂單");
+            driver.Execute("ok");
+            Assert.Equal((4, 3), (vm.CancelTotal, left.CancelTotal));
+        }
+
+        [Fact]
+        public void AnEditTheServerRefusesShowsWhyAndClosesTheDetail()
+        {
+            var (driver, vm) = History();
+            using var _ = driver;
+            driver.Execute($"tap CollectionView {vm.HistoryOrderList.ToList().FindIndex(o => o.DOCX_STS == "2")}");
+            driver.Execute("tap 修改訂單");
+            Assert.EndsWith("目前狀態無法修改", driver.PendingDialog?.Message);
+            driver.Execute("ok");
+            Assert.Null(driver.TopPopup);
+        }
+
+        [Fact]
         public void EditingChangesTheLinesDateAndRemarkWhileCloseLeavesTheOrderAsItWas()
         {
             var (driver, vm) = History();
@@ -224,6 +249,24 @@ namespace Brarinex.Tests
             driver.Execute("tap cart.png");
             var cart = (CartViewModel)Assert.IsType<CartPopupPage>(driver.TopPopup).BindingContext;
             Assert.Equal(new[] { ("高麗菜", 4), ("豬五花肉片", 2), ("白米", 1) }, cart.Products.Select(p => (p.ProductName, p.Count)));
+        }
+
+        [Fact]
+        public void CopyingAnOrderTheServerNoLongerHasLeavesTheCartAsItWas()
+        {
+            var (driver, _) = OrderTests.Products();
+            using var __ = driver;
+            OrderTests.ToOrderInfo(driver);
+            driver.Execute("tap 確認日期");
+            driver.Execute("tap 訂單確認送出");
+            driver.Execute("tap 回首頁");
+            var (___, vm) = History(driver);
+            driver.Execute("tap CollectionView 1 複製訂單");
+            TestSetup.FreshServer();  // the stand-in starts over from its seed: the order just placed is gone
+            driver.Execute("tap CollectionView 0 複製訂單");
+            driver.Execute("ok");
+            Assert.Equal(new[] { "高麗菜", "豬五花肉片", "白米" }, OrderTests.Cart(driver).Select(p => p.ProductName));
+            Assert.Equal(3, vm.CartCount);
         }
     }
 }

@@ -3,13 +3,13 @@ using SQLite;
 namespace Brarinex.App.Model
 {
     /// <summary>
-    /// Keyed by DOCX_NOX alone, so SQLite keeps one row per document; a second line of the same
-    /// document replaces the first.
+    /// Keyed by DOCX_NOX and ITEM_XXX together, so SQLite keeps one row per line of a document.
     /// </summary>
     public class OrderDetail
     {
-        [PrimaryKey]
+        [Unique(Name = "DOCX_ITEM", Order = 1)]
         public string DOCX_NOX { get; set; }
+        [Unique(Name = "DOCX_ITEM", Order = 2)]
         public int ITEM_XXX { get; set; }
         public string PART_NOX { get; set; }
         /// <summary>

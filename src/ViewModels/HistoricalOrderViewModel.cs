@@ -233,14 +233,14 @@ namespace Brarinex.App.ViewModels
                 await ShowLoading();
                 IsBusy = true;
                 ShoppingCartMainService shoppingCartMainService = new ShoppingCartMainService();
-                // The existing cart header and its lines are both wiped before the copy, so the
-                // copied order replaces the cart instead of merging into it.
-                await shoppingCartMainService.Clear();
                 ShoppingCartDetailService shoppingCartDetailService = new ShoppingCartDetailService();
-                await shoppingCartDetailService.Clear();
                 var orderDetails = await GetHistoryOrderDetailByDocxNox(item);
                 if (orderDetails != null)
                 {
+                    // The existing cart header and its lines are both wiped once the order's lines
+                    // are in hand, so the copied order replaces the cart instead of merging into it.
+                    await shoppingCartMainService.Clear();
+                    await shoppingCartDetailService.Clear();
                     // Agent is "1" only for the Sale and Admin login types, and "0" for Customer
                     // or any unrecognised value.
                     string agent = "0";
@@ -280,14 +280,12 @@ namespace Brarinex.App.ViewModels
                         await shoppingCartDetailService.AddDetail(product);
                     }
                 }
-                // Runs even when no details came back, so the badge reflects the now-empty cart.
                 await UpdateShoppingCartCount();
-                // Only reached on success; an exception skips it, so the loading indicator is not
-                // hidden on that path.
                 await HideLoading();
             }
             catch (Exception ex)
             {
+                await HideLoading();
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
             finally
@@ -388,8 +386,7 @@ namespace Brarinex.App.ViewModels
             {
                 QueryProductName = QueryProductName == null ? string.Empty : QueryProductName;
 
-                // The keyword is interpolated into the query string without URL encoding.
-                var result = await ApiService.GetApiAsync<IEnumerable<HistoryOrderInfo>>($"api/Order/GetHistoryOrderList?p_CUST_NOX={CurrentCustomer?.CustomerNo}&p_STOR_CDX={CurrentCustomer?.StoreNo}&p_PAGEINDEX={CurrentPageIndex.ToString()}&p_KEYWORD={QueryProductName}");
+                var result = await ApiService.GetApiAsync<IEnumerable<HistoryOrderInfo>>($"api/Order/GetHistoryOrderList?p_CUST_NOX={CurrentCustomer?.CustomerNo}&p_STOR_CDX={CurrentCustomer?.StoreNo}&p_PAGEINDEX={CurrentPageIndex.ToString()}&p_KEYWORD={Uri.EscapeDataString(QueryProductName)}");
                 if (result != null && result != null)
                 {
                     return result;

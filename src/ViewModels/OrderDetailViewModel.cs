@@ -193,6 +193,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                await HideLoading();
                 // On failure the popup is closed before the alert, so the alert shows over the
                 // page beneath.
                 if (PopupNavigation.Instance.PopupStack.Count > 0)

@@ -233,6 +233,11 @@ namespace Brarinex.App.ViewModels
         {
             try
             {
+                // Without an order no edit was begun, so there is nothing to cancel; the popups
+                // still close below.
+                if (SelectedOrder == null)
+                    return;
+
                 HistoryOrderInfo requestData = new HistoryOrderInfo()
                 {
                     DOCX_NOX = SelectedOrder.DOCX_NOX
