@@ -15,18 +15,6 @@ namespace Brarinex.App
             viewModel = new FrequentlyPurchasedViewModel();
             BindingContext = viewModel;
 
-            // "ShoppingCartClosed"
-            MessagingCenter.Subscribe<App>(Application.Current, "ShoppingCartClosed", (sender) =>
-            {
-                CheckProductUpdate();
-                UpdateCartCount();
-            });
-
-            MessagingCenter.Subscribe<App>(Application.Current, "CategoryChanged", (sender) =>
-            {
-                UpdateCategory();
-            });
-
             viewModel.ShowCurrentUser();
         }
 
@@ -38,6 +26,18 @@ namespace Brarinex.App
 
         protected override async void OnAppearing()
         {
+            // "ShoppingCartClosed"
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (sender) =>
+            {
+                CheckProductUpdate();
+                UpdateCartCount();
+            });
+
+            MessagingCenter.Subscribe<App>(this, "CategoryChanged", (sender) =>
+            {
+                UpdateCategory();
+            });
+
             await viewModel.UpdateShoppingCartCount();
 
             base.OnAppearing ();
@@ -50,6 +50,13 @@ namespace Brarinex.App
             {
                 await viewModel.InitPageData();
             });
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
+            MessagingCenter.Unsubscribe<App>(this, "CategoryChanged");
         }
 
         private async void CheckProductUpdate()
