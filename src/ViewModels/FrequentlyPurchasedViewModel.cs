@@ -106,9 +106,9 @@ namespace Brarinex.App.ViewModels
                 UpdateCommonProductList(results);
                 await CheckProductStatus();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await Application.Current.MainPage.DisplayAlert("錯誤", ex?.Message ?? "", "關閉");
             }
             finally
             {
@@ -172,8 +172,6 @@ namespace Brarinex.App.ViewModels
 
         private async Task QuerySelectedCategoryProducts(ProductCategory selectedItem)
         {
-            // Unlike the other loaders, this one has no try/finally; if the fetch throws, IsBusy
-            // stays true and every busy-guarded command stays blocked.
             if (selectedItem == null || IsBusy)
             {
                 return;
@@ -181,12 +179,17 @@ namespace Brarinex.App.ViewModels
 
             IsBusy = true;
 
-            CurrentPageIndex = 0;
-            IsNoCommonDataToLoad = false;
-            Products.Clear();
-            await GetCommonProducts();
-
-            IsBusy = false;
+            try
+            {
+                CurrentPageIndex = 0;
+                IsNoCommonDataToLoad = false;
+                Products.Clear();
+                await GetCommonProducts();
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         private async Task ShowSetProductCategoryPopup()
@@ -241,8 +244,11 @@ namespace Brarinex.App.ViewModels
                     return null;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed load-more page is asked for again by the next load-more.
+                if (CurrentPageIndex > 0) CurrentPageIndex--;
+                await Application.Current.MainPage.DisplayAlert("錯誤", ex?.Message ?? "", "關閉");
                 return null;
             }
         }
@@ -309,8 +315,6 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
-                // Only this request shows its error to the user; every other failure in this class
-                // is caught and ignored.
                 await Application.Current.MainPage.DisplayAlert("錯誤", ex?.Message ?? "", "關閉");
                 return result;
             }
@@ -329,7 +333,7 @@ namespace Brarinex.App.ViewModels
             try
             {
                 // The index is raised before the fetch, so page 3 is requested after pages 0, 1
-                // and 2 are loaded; the index stays raised even when that fetch returns nothing.
+                // and 2 are loaded; a failed fetch lowers it again.
                 CurrentPageIndex++;
                 await GetCommonProducts();
             }
@@ -355,10 +359,16 @@ namespace Brarinex.App.ViewModels
         public async Task GetCommonProducts()
         {
             await ShowLoading();
-            var result = await GetCommonProductListByStorCdxAndCustNox();
-            UpdateCommonProductList(result);
-            await CheckProductStatus();
-            await HideLoading();
+            try
+            {
+                var result = await GetCommonProductListByStorCdxAndCustNox();
+                UpdateCommonProductList(result);
+                await CheckProductStatus();
+            }
+            finally
+            {
+                await HideLoading();
+            }
         }
 
         #endregion
@@ -374,8 +384,8 @@ namespace Brarinex.App.ViewModels
             Products.Clear();
             var categoryResult = await GetRglCate();
             UpdateCategoryList(categoryResult);
-            // This throws when the category list is empty; IsPageInit stays true, so later
-            // category changes would not query.
+            // KeepProductCategoryList always starts with the "全部" entry, also when the request
+            // fails or returns no categories, so index 0 is there.
             SelectedCategory = KeepProductCategoryList[0];
             // The flag is cleared only after the first category is set, so that assignment loads
             // nothing and the query below is the only first-page load.
