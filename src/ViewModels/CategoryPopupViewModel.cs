@@ -46,7 +46,7 @@ namespace Brarinex.App.ViewModels
                         this.CategoryList.Add(c);
                     }
                
-                    if (!string.IsNullOrEmpty(SelectedProduct.Category) && SelectedProduct.Category.Equals(c.CategoryId) && c.IsActive)
+                    if (!string.IsNullOrEmpty(SelectedProduct?.Category) && SelectedProduct.Category.Equals(c.CategoryId) && c.IsActive)
                     {
                         //選中的分類    
                         c.IsCategorySelected = true;
@@ -97,7 +97,7 @@ namespace Brarinex.App.ViewModels
             }
 
             //有選取其他分類
-            if (tmpCategory != null)
+            if (tmpCategory != null && SelectedProduct != null)
             {
                 if (tmpCategory.Equals(string.Empty))
                 {
@@ -141,22 +141,16 @@ namespace Brarinex.App.ViewModels
                 };
 
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<RglCateModel>>("api/Product/postsetCategoryByProCus", tmpCategoryData);
+
+                //類別有更動到
+                if (!(InitCategory ?? string.Empty).Equals(SelectedProduct.Category ?? string.Empty))
+                {
+                    IsCategoryChanged = true;
+                }
             }
             catch (Exception ex)
             {
                 await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
-            }
-            finally
-            {
-                if (!string.IsNullOrEmpty(InitCategory))
-                {
-                    //類別有更動到
-                    if (!InitCategory.Equals(SelectedProduct.Category))
-                    {
-                        IsCategoryChanged = true;
-                    }
-                }
-
             }
         }
 
