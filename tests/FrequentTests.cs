@@ -163,6 +163,32 @@ namespace Brarinex.Tests
             Assert.DoesNotContain("白米", Names(vm));
         }
 
+        [Fact]
+        public void APageLeftBehindNoLongerTakesTheCartClosing()
+        {
+            var (driver, left) = Open();
+            using var _ = driver;
+            driver.Execute("tap return_btn.png");
+            driver.Execute("tap 常購商品");
+            driver.Execute("tap CollectionView 0 add_to_cart.png");
+            driver.Execute("tap cart.png");
+            driver.Execute("tap 關閉");
+            Assert.False(left.Products[0].IsAddToShoppingCart);
+        }
+
+        [Fact]
+        public void AFailedLoadMoreIsAskedForAgainByTheNext()
+        {
+            var (driver, vm) = Open();
+            using var _ = driver;
+            TestSetup.StopServer();
+            driver.Execute("scroll CollectionView");
+            driver.Execute("ok");
+            TestSetup.FreshServer();
+            driver.Execute("scroll CollectionView");
+            Assert.Equal(12, vm.Products.Count);
+        }
+
         /// <summary>SetCategories: an empty name or 新類別 is saved as 新類別 and inactive; any other name is active.</summary>
         [Theory]
         [InlineData("水果", "水果", true)]

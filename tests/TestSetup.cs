@@ -45,6 +45,9 @@ namespace Brarinex.Tests
             server.StartAsync().GetAwaiter().GetResult();
         }
 
+        /// <summary>Stops the WebApi stand-in until the next FreshServer, so the app's requests fail.</summary>
+        public static void StopServer() => server.StopAsync().GetAwaiter().GetResult();
+
         /// <summary>
         /// A fresh server, no remembered sign-in, an empty shopping cart, and the app started on its sign-in page.
         /// </summary>
