@@ -24,8 +24,7 @@ namespace Brarinex.App.ViewModels
         {
             UpdateDeliveryCommand = new MvvmHelpers.Commands.Command(UpdateDelivery);
             ClosePopupCommand = new AsyncCommand(ClosePopup);
-            // Without a customer every day is switched on; SelectedCustomer stays null, so
-            // UpdateDelivery would throw if it were run.
+            // Without a customer every day is switched on and SelectedCustomer stays null.
             if (customer == null)
             {
                 ResetDays();
@@ -86,9 +85,12 @@ namespace Brarinex.App.ViewModels
             weekOfDays += "," + (IsSaturdayEnable ? "1" : "0");
 
             // The customer is updated locally before the request, so the list shows the new days
-            // even if saving fails.
-            SelectedCustomer.WEEK_DAYS = weekOfDays;
-            SelectedCustomer.DisplayWeekDays = weekOfDays;
+            // even if saving fails. Without a customer there is nothing to update.
+            if (SelectedCustomer != null)
+            {
+                SelectedCustomer.WEEK_DAYS = weekOfDays;
+                SelectedCustomer.DisplayWeekDays = weekOfDays;
+            }
             await SaveCustomer();
 
             await ClosePopup();

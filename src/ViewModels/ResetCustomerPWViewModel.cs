@@ -120,7 +120,10 @@ namespace Brarinex.App.ViewModels
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert("錯誤", "發送重設密碼訊息失敗", "關閉");
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await Application.Current.MainPage.DisplayAlert("錯誤", "發送重設密碼訊息失敗", "關閉");
+                    });
                 }
             }
             catch (Exception ex)
