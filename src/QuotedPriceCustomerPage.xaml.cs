@@ -28,24 +28,29 @@ namespace Brarinex.App
             viewModel = new QuotedPriceCustomerViewModel();
             BindingContext = viewModel;
             viewModel.GetCusomers();
-
-            // The subscription is never removed, so the callback keeps this page reachable and
-            // keeps firing after the page leaves the stack.
-            MessagingCenter.Subscribe<App>(App.Current, "ShoppingCartClosed", new Action<App>((sender) =>
-            {
-                this.UpdateCartCount();
-            }));
         }
 
         /// <summary>
         /// The cart is cleared each time the page shows, not only on first load, so any quote items
-        /// left from earlier are dropped on return.
+        /// left from earlier are dropped on return. The cart count follows cart closes only while
+        /// the page shows, so it is read again here.
         /// </summary>
         protected override async void OnAppearing()
         {
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", new Action<App>((sender) =>
+            {
+                this.UpdateCartCount();
+            }));
             viewModel.CheckCanEditDeliveryDays();
             base.OnAppearing();
             await viewModel.ClearQuoteCart();
+            await viewModel.UpdateShoppingCartCount();
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
+            base.OnDisappearing();
         }
 
         private async void UpdateCartCount()

@@ -17,18 +17,6 @@ namespace Brarinex.App
             //客戶資訊
             viewModel = new QuotedPriceProductViewModel(customer);
             BindingContext = viewModel;
-            
-            // Cart pages publish these messages when closed; the page refreshes its counts then,
-            // because closing one may not trigger OnAppearing here.
-            MessagingCenter.Subscribe<App>(Application.Current, "QuotedPriceCartClosed", (sender) =>
-            {
-                UpdateQuotedPriceCartCount();
-            });
-
-            MessagingCenter.Subscribe<App>(Application.Current, "ShoppingCartClosed", (sender) =>
-            {
-                UpdateCartCount();
-            });
 		}
 
         //更新該頁面購物車數量
@@ -43,9 +31,28 @@ namespace Brarinex.App
 		/// </summary>
 		protected async override void OnAppearing()
         {
+            // Cart pages publish these messages when closed; the page refreshes its counts then,
+            // because closing one may not trigger OnAppearing here.
+            MessagingCenter.Subscribe<App>(this, "QuotedPriceCartClosed", (sender) =>
+            {
+                UpdateQuotedPriceCartCount();
+            });
+
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (sender) =>
+            {
+                UpdateCartCount();
+            });
+
             //更新頁面購物車數量
             await viewModel.UpdateCartCount();
 			base.OnAppearing();
+        }
+
+        protected override void OnDisappearing()
+        {
+            MessagingCenter.Unsubscribe<App>(this, "QuotedPriceCartClosed");
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
+            base.OnDisappearing();
         }
 
         //更新主購物車頁面顯示數量

@@ -85,6 +85,32 @@ namespace Brarinex.Tests
             Assert.Equal(shown, driver.Screen().Contains("修改可送貨日"));
         }
 
+        /// <summary>Quote pages that were left follow no cart close: their counts stay as they were.</summary>
+        [Fact]
+        public void LeftQuotePagesNoLongerFollowTheCart()
+        {
+            var (driver, first) = OpenCustomers();
+            using var _ = driver;
+            driver.Await(async () =>
+            {
+                await new ShoppingCartMainService().AddShoppingCart(new Brarinex.App.Models.ShoppingCart { StoreNo = "A", CustomerNo = "1001" });
+                await new ShoppingCartDetailService().AddDetail(new Product { ProductNo = "P001", ProductName = "牛肉片", Count = 1 });
+                await new ShoppingCartDetailService().AddDetail(new Product { ProductNo = "P002", ProductName = "豬肉片", Count = 1 });
+            });
+            driver.Execute("tap CollectionView 0");
+            var products = (QuotedPriceProductViewModel)driver.CurrentPage.BindingContext;
+            driver.Execute("tap return_btn.png");
+            driver.Execute("tap return_btn.png");
+            var counts = (first.CartCount, products.CartCount);
+
+            driver.Execute("tap index_menu_m9.png");
+            driver.Execute("tap cart.png");
+            driver.Execute("tap CollectionView 0 delete.png");
+            driver.Execute("tap 關閉");
+            Assert.Equal(1, ((QuotedPriceCustomerViewModel)driver.CurrentPage.BindingContext).CartCount);
+            Assert.Equal(counts, (first.CartCount, products.CartCount));
+        }
+
         [Fact]
         public void ProductSearchShowsPricesAndLoadsMore()
         {
