@@ -72,8 +72,7 @@ namespace Brarinex.App.Model
             }
         }
         /// <summary>
-        /// The setter notifies only WEEK_DAYS, so a view bound to DisplayWeekDays alone is not
-        /// refreshed when the days change.
+        /// The setter notifies WEEK_DAYS and the DisplayWeekDays derived from it.
         /// </summary>
         public string WEEK_DAYS
         {
@@ -82,6 +81,7 @@ namespace Brarinex.App.Model
             {
                 weekDays = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(DisplayWeekDays));
             }
         }
         /// <summary>

@@ -285,8 +285,8 @@ namespace Brarinex.App.ViewModels
                 return;
 
             IsBusy = true;
-            // The index is advanced before the request, so a failed request still consumes that
-            // page number; the next scroll asks for the one after it.
+            // The index is advanced before the request; a failed request puts it back, so the
+            // next scroll asks for the same page again.
             CommonPageIndex++;
 
             await ShowLoading();
@@ -387,6 +387,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                if (CommonPageIndex > 0) CommonPageIndex--;
                 await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message + "", "關閉");
             }
         }
@@ -485,6 +486,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                if (NormalPageIndex > 0) NormalPageIndex--;
                 await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message + "", "關閉");
             }
         }

@@ -143,8 +143,8 @@ namespace Brarinex.App.ViewModels
                     if (send >= lowest)
                     {
                         isPriceSetCompleted = true;
-                        // Set before the cart is saved, so the popup closes and the change event
-                        // fires even when a cart write throws.
+                        // Set before the cart is saved; a cart write that throws clears the flag
+                        // again, so the popup stays open and no change event fires.
                         SelectedProduct.SendPrice = SendPrice;
                     }
                     else
@@ -181,6 +181,8 @@ namespace Brarinex.App.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                isPriceSetCompleted = false;
+                await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
             finally
             {

@@ -65,12 +65,12 @@ namespace Brarinex.App.ViewModels
         }
 
         /// <summary>
-        /// A new search restarts from page 0 with the end-of-data flag cleared. A null keyword does
-        /// nothing.
+        /// A new search restarts from page 0 with the end-of-data flag cleared. A null keyword, or
+        /// a load-more still running, does nothing.
         /// </summary>
         private async Task KeywordSearchAction()
         {
-            if (KeywordSearch != null)
+            if (KeywordSearch != null && !IsBusy)
             {
                 if (!LastKeyword.Equals(KeywordSearch))
                 {
@@ -128,8 +128,8 @@ namespace Brarinex.App.ViewModels
                 return;
             }
             IsBusy = true;
-            // The page index advances before the request and is not rolled back, so a page that
-            // fails to load is skipped.
+            // The page index advances before the request; GetSalNoxQuote puts it back when the
+            // request fails, so that page is asked for again.
             PageIndex++;
             await GetCusomers();
             IsBusy = false;
@@ -232,6 +232,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                if (PageIndex > 0) PageIndex--;
                 await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
         }

@@ -236,15 +236,14 @@ namespace Brarinex.App.ViewModels
 
                 var result = await  ApiService.PostApiAsyncObjectResponse<IEnumerable<ProductListInfo>>("api/Quote/postQuoteProduct", apiRequest);
 
-                // Both sides of this check are the same null test, so any non-null result,
-                // including an empty list, is returned as a page and does not stop paging.
-                if (result != null && result != null)
+                // A non-empty result is returned as a page; null or an empty list ends paging.
+                if (result != null && result.Any())
                 {
                     return result;
                 }
                 else
                 {
-                    // A null response marks the end of the data, so LoadMoreProducts stops asking
+                    // No further rows mark the end of the data, so LoadMoreProducts stops asking
                     // for further pages.
                     IsNoDataToLoad = true;
                     return null;
