@@ -543,8 +543,7 @@ namespace Brarinex.App.ViewModels
         }
 
         /// <summary>
-        /// Sets IsBusy but never clears it, so paging stays blocked afterwards until a refresh or
-        /// another path resets the flag.
+        /// Sets IsBusy while both lists load; HideLoading clears it again.
         /// </summary>
         public async Task GetTwoTypeCustomerLists()
         {
