@@ -22,18 +22,18 @@ namespace Brarinex.App
 
             this.BindingContext = this.viewModel;
 
-            // Subscribed once per page instance and never unsubscribed here; each cart close
-            // rechecks product status, then the cart count.
-            MessagingCenter.Subscribe<App>(Application.Current, "ShoppingCartClosed", (sender) =>
-            {
-                this.CheckProductUpdate();
-            });
-
             this.viewModel.ShowCurrentUser();
         }
 
         protected override async void OnAppearing()
         {
+            // Subscribed while the page is shown (a popup over it does not hide it); each cart
+            // close rechecks product status, then the cart count.
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (sender) =>
+            {
+                this.CheckProductUpdate();
+            });
+
             await this.viewModel.UpdateShoppingCartCount();
             // Cleared on every appearance so returning to the page leaves no row highlighted.
             this.viewModel.SelectedProduct = null;
@@ -43,6 +43,12 @@ namespace Brarinex.App
 
             this.viewModel.Init();
             await this.viewModel.GetProducts(); 
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
         }
 
         private async void CheckProductUpdate()

@@ -103,6 +103,34 @@ namespace Brarinex.Tests
         }
 
         [Fact]
+        public void CountChosenForAProductNotInTheCartSurvivesTheNextPageAndGoesIntoTheCart()
+        {
+            var (driver, vm) = Products();
+            using var _ = driver;
+            driver.Execute("type CollectionView 0 Entry 5");
+            driver.Execute("scroll CollectionView");
+            Assert.Equal(5, vm.Products[0].Count);
+            driver.Execute("tap CollectionView 0 add_to_cart.png");
+            Assert.Equal(5, Cart(driver).Single().Count);
+        }
+
+        [Fact]
+        public void AListLeftEarlierNoLongerFollowsTheCartOnlyTheShownOneDoes()
+        {
+            var (driver, left) = Products();
+            using var _ = driver;
+            driver.Execute("tap CollectionView 0 add_to_cart.png");
+            driver.Execute("tap return_btn.png");
+            driver.Execute("tap 商品列表");
+            var shown = (ProductViewModel)driver.CurrentPage.BindingContext;
+            driver.Execute("tap cart.png");
+            driver.Execute("tap CollectionView 0 delete.png");
+            driver.Execute("tap 關閉");
+            Assert.Equal((0, false), (shown.CartCount, shown.Products[0].IsAddToShoppingCart));
+            Assert.Equal((1, true), (left.CartCount, left.Products[0].IsAddToShoppingCart));
+        }
+
+        [Fact]
         public void CartMarkBadgeAndCountsSurviveLeavingAndReopeningTheList()
         {
             var (driver, vm) = Products();

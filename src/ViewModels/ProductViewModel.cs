@@ -8,6 +8,7 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms.Internals;
@@ -368,6 +369,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
             finally
             {
@@ -458,6 +460,7 @@ namespace Brarinex.App.ViewModels
                 return;
             }
             IsBusy = true;
+            int count = product.Count;
 
             try
             {
@@ -474,6 +477,8 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                product.Count = count;
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
             finally
             {
@@ -494,6 +499,7 @@ namespace Brarinex.App.ViewModels
                 return;
             }
             IsBusy = true;
+            int count = product.Count;
             try
             {
                 product.Count -= 1;
@@ -509,6 +515,8 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                product.Count = count;
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
             finally
             {
@@ -518,8 +526,8 @@ namespace Brarinex.App.ViewModels
 
         /// <summary>
         /// Syncs each loaded product with the local cart. A product found in the cart takes the
-        /// stored count and is marked as added. Any other product is reset to count 1 and is not
-        /// marked, which overrides the server's SALE_QTY.
+        /// stored count and is marked as added. A product no longer in the cart is reset to count
+        /// 1 and unmarked; any other keeps its count.
         /// </summary>
         public async Task CheckProductStatus()
         {
@@ -543,7 +551,10 @@ namespace Brarinex.App.ViewModels
                         }
                         else
                         {
-                            item.Count = 1;
+                            if (item.IsAddToShoppingCart)
+                            {
+                                item.Count = 1;
+                            }
                             item.IsAddToShoppingCart = false;
                         }
                     }
@@ -574,11 +585,11 @@ namespace Brarinex.App.ViewModels
                 }
 
                 var apiResult = await ApiService.PostApiAsyncObjectResponse<IEnumerable<ProductListInfo>>("api/Product/postProductListByStorCdxAndCustNox", getProductRequest);
-                if (apiResult != null && apiResult is IEnumerable<ProductListInfo> apiList)
+                if (apiResult != null && apiResult is IEnumerable<ProductListInfo> apiList && apiList.Any())
                 {
                     return apiList;
                 }
-                // A null or mistyped response marks the end of paging. A thrown exception does not
+                // A null, empty or mistyped response marks the end of paging. A thrown exception does not
                 // set this flag, so load-more will try again.
                 IsNoDataToLoad = true;
                 return null;
