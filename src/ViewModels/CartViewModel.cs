@@ -102,8 +102,7 @@ namespace Brarinex.App.ViewModels
 
         /// <summary>
         /// Writes every shown product's count back before closing, so edits are kept even without
-        /// confirming. UpdateDetail is not awaited here, so the writes may still be running when
-        /// the popups close.
+        /// confirming.
         /// </summary>
         private async void ClosePopup()
         {
@@ -112,7 +111,7 @@ namespace Brarinex.App.ViewModels
                 var cartDetailSrv = new ShoppingCartDetailService();
                 foreach (var item in Products)
                 {
-                    cartDetailSrv.UpdateDetail(item);
+                    await cartDetailSrv.UpdateDetail(item);
 
                 }
             }
@@ -143,7 +142,7 @@ namespace Brarinex.App.ViewModels
                     var cartDetailSrv = new ShoppingCartDetailService();
                     foreach (var item in Products)
                     {
-                        cartDetailSrv.UpdateDetail(item);
+                        await cartDetailSrv.UpdateDetail(item);
 
                     }
                 }
