@@ -110,8 +110,8 @@ namespace Brarinex.App.ViewModels
         }
 
         /// <summary>
-        /// Only a non-null reply clears the cart and moves on; a null reply leaves the loading
-        /// indicator showing.
+        /// Only a non-null reply clears the cart and moves on; a null reply or a failure hides the
+        /// loading indicator and keeps the user on this page.
         /// </summary>
         async Task OrderConfirm()
         {
@@ -127,17 +127,21 @@ namespace Brarinex.App.ViewModels
                 var response = await ApiService.PostApiAsyncObjectResponse<string>("api/Order/postConfirmOrder", requestData);
 
                 // 假如沒有錯誤訊息的話，代表訂單成功
-                if (response != null && response != null)
+                if (response != null)
                 {
                     // Step 1. 清空所有的購物車資料
                     // Step 2. 然後導到完成訂單的頁面
                     await ClearLocalAndGoCompletedPage();
                 }
+                else
+                {
+                    await HideLoading();
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Failures are swallowed with no message; the user stays on this page.
                 await HideLoading();
+                await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
         }
 
@@ -184,8 +188,10 @@ namespace Brarinex.App.ViewModels
 
                 await ApiService.PostApiAsyncObjectResponse<string>("api/Order/postDeleteOrder", requestData);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await HideLoading();
+                await Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
             }
             finally
             {
