@@ -295,11 +295,12 @@ namespace Brarinex.App.ViewModels
             {
                 ShoppingCartMainService _shoppingCartService = new ShoppingCartMainService();
 
-                // Both cart reads must succeed; a null main or detail list returns with the
-                // loading indicator still shown.
+                // Both cart reads must succeed; a null main or detail list hides the loading
+                // indicator and returns.
                 var orderMain = await _shoppingCartService.GetShoppingCartMain(); //取得購物車
                 if (orderMain == null)
                 {
+                    await HideLoading();
                     return;
                 }
 
@@ -308,6 +309,7 @@ namespace Brarinex.App.ViewModels
                 var orderItems = await _shoppingCartDetailService.GetAllDetail();//取得購物車商品
                 if (orderItems == null)
                 {
+                    await HideLoading();
                     return;
                 }
                 List<CTB_APP_SSWOD> _List_CTB_APP_SSWOD = new List<CTB_APP_SSWOD>();
@@ -575,8 +577,7 @@ namespace Brarinex.App.ViewModels
             }
 
 
-            // Dereferenced without a null check, unlike the block above.
-            string customerId = CurrentCustomer.CustomerId;
+            string customerId = CurrentCustomer?.CustomerId;
 
             List<OrderProductInfo> products = new List<OrderProductInfo>();
             ShoppingCartDetailService shoppingCartDetailService = new ShoppingCartDetailService();
