@@ -42,8 +42,8 @@ namespace Brarinex.App
             base.OnAppearing();
             // Fills the picker's date list once customer and user are loaded.
             await viewModel.GetUndevdaysPicker();
-            // Cancelling the token makes Task.Delay throw, so the exception is caught here; async
-            // void would otherwise crash the app.
+            // Cancelling the token makes Task.Delay throw, so that cancellation is caught here;
+            // async void would otherwise crash the app. Any other error is shown.
             try
             {
                 // Waits 30 minutes, then runs the same back-and-cancel command as the title-bar
@@ -51,7 +51,8 @@ namespace Brarinex.App
                 // never runs.
                 await TimeoutBackPress(viewModel.source);
             }
-            catch(Exception ex) { }
+            catch(OperationCanceledException) { }
+            catch(Exception ex) { await DisplayAlert("錯誤", ex.Message ?? "", "關閉"); }
 
         }
         protected override bool OnBackButtonPressed()
