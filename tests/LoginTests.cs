@@ -1,4 +1,6 @@
 using Brarinex.App;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace Brarinex.Tests
@@ -87,6 +89,47 @@ namespace Brarinex.Tests
             Assert.Contains("\"A1001\"", screen);
             next.Execute("tap login");
             Assert.IsType<IndexPage>(next.CurrentPage);
+        }
+
+        [Fact]
+        public void RememberedPasswordIsDroppedWhenAnotherAccountIsTyped()
+        {
+            using (var first = TestSetup.StartApp())
+            {
+                first.Execute("check remember");
+                first.SignIn("A1001", "cust1001");
+            }
+
+            using var next = new Brarinex.Host.Driver { Strict = true };
+            next.Start();
+            next.Execute("type account B2001");
+            next.Execute("tap login");
+            Assert.Equal("請輸入密碼", next.PendingDialog?.Message);
+        }
+
+        /// <summary>While the server answers every request with 500, opening the history shows both failures.</summary>
+        [Fact]
+        public void ServerErrorsAreShownNotTakenAsEmptyReplies()
+        {
+            using var driver = TestSetup.StartApp();
+            driver.SignIn("A1001", "cust1001");
+            driver.Execute("tap 關閉");
+            TestSetup.StopServer();
+            var failing = WebApplication.Create(new[] { "--urls", Environment.GetEnvironmentVariable("BRARINEX_API_URL").Replace("/WebApi/", "") });
+            failing.Run(context => { context.Response.StatusCode = 500; return Task.CompletedTask; });
+            failing.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                driver.Execute("tap 歷史訂單");
+                Assert.Contains("500", driver.PendingDialog?.Message);  // the totals' GET
+                driver.Execute("ok");
+                Assert.Equal(Brarinex.App.Cores.Constants.ApiErrorMessage, driver.PendingDialog?.Message);  // the list's POST
+            }
+            finally
+            {
+                failing.StopAsync().GetAwaiter().GetResult();
+                TestSetup.FreshServer();
+            }
         }
     }
 }

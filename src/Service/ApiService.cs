@@ -1,3 +1,4 @@
+using Brarinex.App.Cores;
 using Newtonsoft.Json;
 using System;
 using System.Net;
@@ -32,13 +33,14 @@ namespace Brarinex.App.Service
 
             try
             {
-                // On failure json stays empty and the error is only logged. What happens next
-                // depends on how Newtonsoft handles an empty string for T.
                 json = await client.GetStringAsync(url);
             }
             catch (Exception ex)
             {
+                // The error is logged and passed on, so the caller shows it instead of taking
+                // empty data.
                 Console.WriteLine(ex.Message);
+                throw;
             }
 
             return JsonConvert.DeserializeObject<T>(json);
@@ -54,8 +56,7 @@ namespace Brarinex.App.Service
                 var stringContent = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
                 var response = await client.PostAsync(url, stringContent);
 
-                // Status codes other than success and 400 fall through and return default(T)
-                // without throwing.
+                // Status codes other than success and 400 throw the app's API error message.
                 if (response.IsSuccessStatusCode)
                 {
                     return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
@@ -68,6 +69,7 @@ namespace Brarinex.App.Service
                     // exception message.
                     throw new Exception(ex.message);
                 }
+                throw new Exception(Constants.ApiErrorMessage);
             }
             catch (Exception ex)
             {
