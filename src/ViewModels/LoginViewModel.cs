@@ -417,7 +417,7 @@ namespace Brarinex.App.ViewModels
             try
             {
                 var fcmToken = CrossFirebasePushNotification.Current.Token;
-                if (string.IsNullOrEmpty(fcmToken)) fcmToken = new Guid().ToString();
+                if (string.IsNullOrEmpty(fcmToken)) fcmToken = Guid.NewGuid().ToString();
                 InsertLoginParam param = new InsertLoginParam()
                 {
                     ACCOUNT = Account,
@@ -425,7 +425,7 @@ namespace Brarinex.App.ViewModels
                     FCM_TOKEN = fcmToken,
                 };
 
-                var recordResult = await ApiService.PostApiAsyncObjectResponse<string>("/Login/postInsertLogin", param);
+                var recordResult = await ApiService.PostApiAsyncObjectResponse<string>("api/Login/postInsertLogin", param);
 
             }
             catch (Exception ex)

@@ -1,7 +1,7 @@
 // The stand-in WebApi server for Brarinex.App (NOT the real server). It answers every address the
-// app calls, under /WebApi/ (plus /Login/postInsertLogin, which the app posts outside it), on
-// loopback only. Each reply is computed from its own data (seed.json, see Store.cs), which it
-// changes in memory as requests arrive. JSON uses the app's exact C# names.
+// app calls, under /WebApi/, on loopback only. Each reply is computed from its own data
+// (seed.json, see Store.cs), which it changes in memory as requests arrive. JSON uses the app's
+// exact C# names.
 using System.Net;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -88,7 +88,7 @@ public static class Server
         // Sign-in and account (issues 3, 5, 9)
         Post<CheckAppVersionRequest>(A + "Login/postCheckAppVersion", st.CheckVersion);
         Post<LoginModel>(A + "Login/postNewLoginCustomer", st.Login);
-        Post<InsertLoginParam>("/Login/postInsertLogin", st.InsertLogin);
+        Post<InsertLoginParam>(A + "Login/postInsertLogin", st.InsertLogin);
         Post<PasswdChangeModel>(A + "Login/postChangePW", r => st.ChangePassword(r, reset: false));
         Post<PasswdChangeModel>(A + "Login/postResetPW", r => st.ChangePassword(r, reset: true));
         Post<CheckPopNewsRequest>(A + "Login/postCheckPopNews", r => st.CheckPopNews(r.CUST_ID));

@@ -18,7 +18,7 @@ public class Account : LoginUserInfo
     public string PASSWORD { get; set; }
     public string SORT_NO { get; set; }                     // customers: unique, filled at load when missing
     public List<string> FAVOURITES { get; set; } = new();  // staff: CUST_IDs marked 常用客戶
-    public List<string> DEVICES { get; set; } = new();     // device ids recorded by /Login/postInsertLogin
+    public List<string> DEVICES { get; set; } = new();     // device ids recorded by Login/postInsertLogin
 }
 
 /// <summary>A customer's usual product; the list order is the customer's own order.</summary>
