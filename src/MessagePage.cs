@@ -25,22 +25,29 @@ namespace Brarinex.App
             // all read from this one instance.
             this.BindingContext = viewModel;
 
-            // Subscribe
-            Xamarin.Forms.MessagingCenter.Subscribe<App>((App)Xamarin.Forms.Application.Current, "UpdateMsgListAndCount", (sender) =>
-            {
-                // The handler can run off the main thread; UpdateUI marshals the view model
-                // refresh onto it.
-                UpdateUI();
-            });
-
             viewModel.ShowCurrentUser();
         }
 
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+
+            // Subscribe while shown; OnDisappearing removes it, so a closed page is not kept.
+            Xamarin.Forms.MessagingCenter.Subscribe<App>(this, "UpdateMsgListAndCount", (sender) =>
+            {
+                // The handler can run off the main thread; UpdateUI marshals the view model
+                // refresh onto it.
+                UpdateUI();
+            });
+
             await viewModel.GetCurrentCustomer();
             await UpdateUI();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Xamarin.Forms.MessagingCenter.Unsubscribe<App>(this, "UpdateMsgListAndCount");
         }
 
         private async Task UpdateUI()

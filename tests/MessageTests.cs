@@ -59,6 +59,25 @@ namespace Brarinex.Tests
             Assert.Equal(10, vm.MessageList.Count);
         }
 
+        /// <summary>Reading a message refreshes only the page shown, and its list changes on the main thread.</summary>
+        [Fact]
+        public void ReadingAMessageRefreshesOnlyTheShownPageOnTheMainThread()
+        {
+            var (driver, left) = Messages();
+            using var _ = driver;
+            driver.Execute("tap return_btn.png");
+            driver.Execute("tap 訊息通知");
+            var vm = (MessageViewModel)driver.CurrentPage.BindingContext;
+            var onMain = new List<bool>();
+            vm.MessageList.CollectionChanged += (s, e) => onMain.Add(Thread.CurrentThread == driver.Platform.MainThread);
+
+            driver.Execute("tap CollectionView 1");
+            driver.Execute("tap 關閉");
+            Assert.Equal(("4", "5"), (vm.UnReadCount, left.UnReadCount));
+            Assert.NotEmpty(onMain);
+            Assert.All(onMain, Assert.True);
+        }
+
         [Theory]
         [InlineData("true", "已讀")]
         [InlineData("True", "已讀")]

@@ -118,8 +118,7 @@ namespace Brarinex.App.ViewModels
 
             IsBusy = true;
 
-            // Page index moves forward before the request; if the request fails the index stays
-            // advanced.
+            // Page index moves forward before the request; if the request fails it moves back.
             CurrentPageIndex++;
 
             await GetMessagePageData();
@@ -174,6 +173,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
+                if (CurrentPageIndex > 0) CurrentPageIndex--;
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("錯誤", ex.Message ?? "", "關閉");
                 return null;
             }
@@ -246,8 +246,8 @@ namespace Brarinex.App.ViewModels
 
 
         /// <summary>
-        /// Loads the counts and the current page at the same time and hides loading once both
-        /// finish.
+        /// Loads the counts and the current page at the same time, on the calling thread so the
+        /// bound list changes there, and hides loading once both finish.
         /// </summary>
         public async Task UpdateUI()
         {
@@ -255,15 +255,9 @@ namespace Brarinex.App.ViewModels
             CurrentPageIndex = 0;
             IsNoDataToLoad = false;
 
-            Task t1 = Task.Run(async () =>
-            {
-                await GetNewsCountByCustNox();
-            });
+            Task t1 = GetNewsCountByCustNox();
 
-            Task t2 = Task.Run(async () =>
-            {
-                await GetMessagePageData();
-            });
+            Task t2 = GetMessagePageData();
 
             await Task.WhenAll(t1, t2);
 
