@@ -19,16 +19,26 @@ namespace Brarinex.App
             viewModel = new ChangePasswordViewModel(isForceReset);
             BindingContext = viewModel;
 
-            // Keeps the badge in step after the cart closes; the subscription is never removed, so
-            // it lives as long as this page object.
-            MessagingCenter.Subscribe<App>((App)Xamarin.Forms.Application.Current, "ShoppingCartClosed", (sender) =>
-            {
-                UpdateCartCount();
-            });
-
             viewModel.CheckIsCustomerLogin();
             viewModel.GetCurrentCustomer();
             viewModel.GetCurrentUser();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // Keeps the badge in step after the cart closes, while this page is shown.
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (sender) =>
+            {
+                UpdateCartCount();
+            });
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
         }
 
         private async void UpdateCartCount()

@@ -21,13 +21,6 @@ namespace Brarinex.App
 
             this.viewModel = new UserInfoViewModel();
             this.BindingContext = this.viewModel;
-
-            // The subscription is never removed, so this page keeps receiving cart-closed messages
-            // while App holds it.
-            MessagingCenter.Subscribe<App>((App)Application.Current, "ShoppingCartClosed", (App sender) =>
-            {
-                this.UpdateCartCount();
-            });
         }
 
         /// <summary>
@@ -44,11 +37,24 @@ namespace Brarinex.App
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+
+            // Receives cart-closed messages while shown; OnDisappearing removes the subscription.
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (App sender) =>
+            {
+                this.UpdateCartCount();
+            });
+
             // Awaited first so InitUserInfo reads the freshly loaded customer on every appearance,
             // not a stale one.
             await this.viewModel.GetCurrentCustomer();
 
             this.viewModel.InitUserInfo();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MessagingCenter.Unsubscribe<App>(this, "ShoppingCartClosed");
         }
 
 

@@ -11,14 +11,18 @@ namespace Brarinex.App.Behavior
         {
             base.OnAttachedTo(bindable);
             targetView = bindable;
-            bindable.BindingContextChanged += (sender, e) =>
-            {
-                BindingContext = targetView.BindingContext;
-            };
+            bindable.BindingContextChanged += OnBindingContextChanged;
+        }
+
+        void OnBindingContextChanged(object sender, EventArgs e)
+        {
+            BindingContext = targetView.BindingContext;
         }
 
         protected override void OnDetachingFrom(View bindable)
         {
+            bindable.BindingContextChanged -= OnBindingContextChanged;
+            StopMarqueeAnim();
             targetView = null;
             base.OnDetachingFrom(bindable);
         }
