@@ -327,7 +327,7 @@ namespace Brarinex.App.ViewModels
 
                 // The stop flag is set only when the response is null; an empty page adds nothing
                 // but leaves paging enabled, so later scrolls keep requesting further pages.
-                if (result != null && result != null)
+                if (result != null)
                     foreach (var item in (List<CustomerListItem>)result)
                     {
                         CommonCustomerList.Add(new Customer()
@@ -427,7 +427,7 @@ namespace Brarinex.App.ViewModels
 
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<CustomerListItem>>("api/customer/postSalNoxAndNoComm", request);
 
-                if (result != null && result != null)
+                if (result != null)
                     foreach (var item in (List<CustomerListItem>)result)
                     {
                         NormalCustomerList.Add(new Customer()
@@ -506,7 +506,7 @@ namespace Brarinex.App.ViewModels
                 // The lists are reloaded only when the service answers "success", compared
                 // case-insensitively; any other reply leaves the screen as it was, with no
                 // message.
-                if (result != null && result != null)
+                if (result != null)
                     if (result.ToLower().Equals("success"))
                     {
                         await GetTwoTypeCustomerLists();
@@ -530,7 +530,7 @@ namespace Brarinex.App.ViewModels
 
                 var result = await ApiService.PostApiAsyncObjectResponse<string>("api/customer/postChangeToNoComm", request);
 
-                if (result != null && result != null)
+                if (result != null)
                     if (result.ToLower().Equals("success"))
                     {
                         await GetTwoTypeCustomerLists();

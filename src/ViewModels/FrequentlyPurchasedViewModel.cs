@@ -232,7 +232,7 @@ namespace Brarinex.App.ViewModels
                     IsNoCommonDataToLoad = false;
                 }
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<ProductListInfo>>("api/Product/postCommonProductListByStorCdxAndCustNox", request);
-                if (result != null && result != null)
+                if (result != null)
                 {
                     return result;
                 }

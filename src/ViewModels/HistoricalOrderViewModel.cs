@@ -306,7 +306,7 @@ namespace Brarinex.App.ViewModels
                     DOCX_NOX = selectedOrderNo.DOCX_NOX
                 };
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<HistoryOrderDetailInfo>>("api/HistoryOrder/postHistoryOrderDetailByDocxNox", param);
-                if (result != null && result != null)
+                if (result != null)
                 {
                     return result;
                 }
@@ -387,7 +387,7 @@ namespace Brarinex.App.ViewModels
                 QueryProductName = QueryProductName == null ? string.Empty : QueryProductName;
 
                 var result = await ApiService.GetApiAsync<IEnumerable<HistoryOrderInfo>>($"api/Order/GetHistoryOrderList?p_CUST_NOX={CurrentCustomer?.CustomerNo}&p_STOR_CDX={CurrentCustomer?.StoreNo}&p_PAGEINDEX={CurrentPageIndex.ToString()}&p_KEYWORD={Uri.EscapeDataString(QueryProductName)}");
-                if (result != null && result != null)
+                if (result != null)
                 {
                     return result;
                 }
@@ -448,7 +448,7 @@ namespace Brarinex.App.ViewModels
             try
             {
                 var result = await ApiService.GetApiAsync<HistoryOrderTotal>($"api/HistoryOrder/GetHistoryOrderTotalByCustNo?STOR_CDX={CurrentCustomer?.StoreNo}&CUST_NOX={CurrentCustomer?.CustomerNo}");
-                if (result != null && result != null)
+                if (result != null)
                 {
 
                     AddTotal = result.AddTotal;
@@ -509,7 +509,7 @@ namespace Brarinex.App.ViewModels
                 if (CurrentPageIndex == 0)
                     HistoryOrderList.Clear();
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<HistoryOrderInfo>>("api/HistoryOrder/postHistoryOrderByCustNo", param);
-                if (result != null && result != null)
+                if (result != null)
                 {
                     return result;
                 }
