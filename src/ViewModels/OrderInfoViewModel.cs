@@ -176,7 +176,7 @@ namespace Brarinex.App.ViewModels
                     request.l_List_CTB_APP_SSWOD.Remove(excludeEmptyProductDetail);
                 }
                 ReturnInfo result = await ApiService.PostApiAsyncObjectResponse<ReturnInfo>("api/Order/postUpdateOrder", request);
-                if (result != null && result is ReturnInfo)
+                if (result != null)
                 {
                     await HideLoading();
 
@@ -356,7 +356,7 @@ namespace Brarinex.App.ViewModels
                 }
 
                 ReturnInfo result = await ApiService.PostApiAsyncObjectResponse<ReturnInfo>("api/Order/postCreateOrderWithToken", data);
-                if (result != null && result is ReturnInfo)
+                if (result != null)
                 {
                     if (!string.IsNullOrWhiteSpace(result.ErrorMessage))
                     {
@@ -527,7 +527,7 @@ namespace Brarinex.App.ViewModels
                     STOR_CDX = CurrentCustomer?.StoreNo
                 };
                 IEnumerable<DateTime> result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<DateTime>>("api/Order/postGetUndevdays", request);
-                if (result != null && result is IEnumerable<DateTime>)
+                if (result != null)
                 {
                     return result;
                 }
@@ -701,7 +701,7 @@ namespace Brarinex.App.ViewModels
             try
             {
                 EstimatedArrivalDateInfo result = await ApiService.PostApiAsyncObjectResponse<EstimatedArrivalDateInfo>("api/Order/postEstimatedArrivalDateList", param);
-                if (result != null && result is EstimatedArrivalDateInfo)
+                if (result != null)
                 {
                     return result;
                 }
@@ -754,7 +754,7 @@ namespace Brarinex.App.ViewModels
                 };
 
                 string result = await ApiService.PostApiAsyncObjectResponse<string>("api/Order/postBeginEditOrder", HistoryOrderInfo);
-                if (result != null && result is string)
+                if (result != null)
                 {
                     return true;
                 }

@@ -399,9 +399,9 @@ namespace Brarinex.App.ViewModels
                     getProductRequest.ACCOUNT = CurrentCustomer?.Account;
                 }
                 var apiResult = await ApiService.PostApiAsyncObjectResponse<IEnumerable<RglCateModel>>("api/Product/postgetRglCate", getProductRequest);
-                if (apiResult != null && apiResult is IEnumerable<RglCateModel> apiList)
+                if (apiResult != null)
                 {
-                    return apiList;
+                    return apiResult;
                 }
                 return null;
             }
@@ -585,11 +585,11 @@ namespace Brarinex.App.ViewModels
                 }
 
                 var apiResult = await ApiService.PostApiAsyncObjectResponse<IEnumerable<ProductListInfo>>("api/Product/postProductListByStorCdxAndCustNox", getProductRequest);
-                if (apiResult != null && apiResult is IEnumerable<ProductListInfo> apiList && apiList.Any())
+                if (apiResult != null && apiResult.Any())
                 {
-                    return apiList;
+                    return apiResult;
                 }
-                // A null, empty or mistyped response marks the end of paging. A thrown exception does not
+                // A null or empty response marks the end of paging. A thrown exception does not
                 // set this flag, so load-more will try again.
                 IsNoDataToLoad = true;
                 return null;
