@@ -66,16 +66,16 @@ namespace Brarinex.App.ViewModels
             }
         }
 
-        int gitemCount;
+        int itemCount;
         public int ItemCount
         {
             get
             {
-                return gitemCount;
+                return itemCount;
             }
             set 
             {
-                SetProperty(ref gitemCount, value);
+                SetProperty(ref itemCount, value);
             }
         }
 
