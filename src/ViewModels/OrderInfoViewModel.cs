@@ -123,7 +123,7 @@ namespace Brarinex.App.ViewModels
             UndevDayList = new ObservableRangeCollection<string>();
             dateList = new List<DateTime>();
             SaveOrderCommand = new AsyncCommand(SaveOrder);
-            BackPressdAndOrderCancelCommand = new AsyncCommand(BackPressdAndOrderCancel);
+            BackPressdAndOrderCancelCommand = new AsyncCommand(BackPressedAndOrderCancel);
             // One Token per view model, so repeated create attempts from the same page post the
             // same token.
             Token = Guid.NewGuid().ToString();
@@ -218,7 +218,7 @@ namespace Brarinex.App.ViewModels
         /// Back navigation while editing: stops the date work, tells the server to drop the edit,
         /// and always pops the page even when that call fails.
         /// </summary>
-        private async Task BackPressdAndOrderCancel()
+        private async Task BackPressedAndOrderCancel()
         {
             source.Cancel();
             try
@@ -313,7 +313,7 @@ namespace Brarinex.App.ViewModels
                     return;
                 }
                 List<CTB_APP_SSWOD> _List_CTB_APP_SSWOD = new List<CTB_APP_SSWOD>();
-                // Taken before the post so DsplaySaleDate below uses the same index; if the date
+                // Taken before the post so displaySaleDate below uses the same index; if the date
                 // lists are empty, SelectedDateText is null and today is used.
                 int dateIndex = UndevDayList.IndexOf(SelectedDateText);
                 //購物車內的商品有幾件
@@ -370,16 +370,16 @@ namespace Brarinex.App.ViewModels
                     }
 
 
-                    DateTime DsplaySaleDate = DateTime.Now;
+                    DateTime displaySaleDate = DateTime.Now;
                     if (dateList != null && dateList.Count > 0)
                     {
                         // With a selection the page shows that date; when dateIndex is -1 this
                         // index throws even though the order was already accepted.
-                        DsplaySaleDate = dateList[dateIndex];
+                        displaySaleDate = dateList[dateIndex];
                     }
 
                     await HideLoading();
-                    await Application.Current.MainPage.Navigation.PushAsync(new OrderInfoCheckPage(result, DsplaySaleDate));
+                    await Application.Current.MainPage.Navigation.PushAsync(new OrderInfoCheckPage(result, displaySaleDate));
                     return;
                 }
                 await HideLoading();
@@ -646,8 +646,8 @@ namespace Brarinex.App.ViewModels
                     DateTime date = DateTime.ParseExact(SelectedEditOrder.SALE_DTE, new[] { "yyyyMMdd", "yyyy/MM/dd" }, null, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
                     string saleDateStr = date.ToString("yyyy/MM/dd");
 
-                    string? normalSaleDateVM = UndevDayList.FirstOrDefault(m => m.Contains(saleDateStr));
-                    SelectedDateText = normalSaleDateVM;
+                    string? saleDatePickerText = UndevDayList.FirstOrDefault(m => m.Contains(saleDateStr));
+                    SelectedDateText = saleDatePickerText;
                 }
             }
 
