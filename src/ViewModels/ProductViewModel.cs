@@ -428,7 +428,7 @@ namespace Brarinex.App.ViewModels
             // throws. Callers therefore rely on the API returning a List.
             foreach (var resultItem in result as List<RglCateModel>)
             {
-                ProductCategory product = new ProductCategory()
+                ProductCategory category = new ProductCategory()
                 {
                     CategoryId = resultItem.CATEGORY_ID,
                     CategoryName = resultItem.CATEGORY_NAME,
@@ -436,11 +436,11 @@ namespace Brarinex.App.ViewModels
                     IsActive = resultItem.IS_ACTIVE,
                     Sort = resultItem.SORT,
                 };
-                this.KeepProductCategoryList.Add(product);
+                this.KeepProductCategoryList.Add(category);
 
                 if (resultItem.IS_ACTIVE)
                 {
-                    this.DisplayProductCategoryList.Add(product);
+                    this.DisplayProductCategoryList.Add(category);
                 }
             }
         }
@@ -608,7 +608,7 @@ namespace Brarinex.App.ViewModels
             }
             foreach (var resultItem in result as List<ProductListInfo>)
             {
-                var x = new Product
+                var product = new Product
                 {
                     ProductNo = resultItem.PART_NOX,
                     ProductName = resultItem.PART_NAM,
@@ -626,7 +626,7 @@ namespace Brarinex.App.ViewModels
                     IsShowPic = resultItem.SHOW_PIC,
                     Category = resultItem.CATEGORY_ID
                 };
-                this.Products.Add(x);
+                this.Products.Add(product);
             }
         }
 
