@@ -297,13 +297,13 @@ namespace Brarinex.App.ViewModels
         /// Returns null when the server sends nothing or the call throws; any error is shown to the
         /// user here.
         /// </summary>
-        public async Task<IEnumerable<HistoryOrderDetailInfo>> GetHistoryOrderDetailByDocxNox(HistoryOrderItem selectedOrderNo)
+        public async Task<IEnumerable<HistoryOrderDetailInfo>> GetHistoryOrderDetailByDocxNox(HistoryOrderItem selectedOrder)
         {
             try
             {
                 GetHistoryOrderParam param = new GetHistoryOrderParam()
                 {
-                    DOCX_NOX = selectedOrderNo.DOCX_NOX
+                    DOCX_NOX = selectedOrder.DOCX_NOX
                 };
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<HistoryOrderDetailInfo>>("api/HistoryOrder/postHistoryOrderDetailByDocxNox", param);
                 if (result != null)
@@ -413,30 +413,30 @@ namespace Brarinex.App.ViewModels
                 {
                     if (!item.DOCX_STS.Equals("W"))
                     {
-                        string d = item.DOCX_DTE;
+                        string docDate = item.DOCX_DTE;
                         // A yyyyMMdd value such as "20240315" becomes "2024/03/15". Shorter or
                         // empty values pass through unchanged.
                         if (!string.IsNullOrEmpty(item.DOCX_DTE) && item.DOCX_DTE.Length >= 8)
                         {
-                            d = item.DOCX_DTE.Substring(0, 4) + "/" + item.DOCX_DTE.Substring(4, 2) + "/" + item.DOCX_DTE.Substring(6, 2);
+                            docDate = item.DOCX_DTE.Substring(0, 4) + "/" + item.DOCX_DTE.Substring(4, 2) + "/" + item.DOCX_DTE.Substring(6, 2);
                         }
-                        string s = item.SALE_DTE;
+                        string saleDate = item.SALE_DTE;
                         if (!string.IsNullOrEmpty(item.SALE_DTE) && item.SALE_DTE.Length >= 8)
                         {
-                            s = item.SALE_DTE.Substring(0, 4) + "/" + item.SALE_DTE.Substring(4, 2) + "/" + item.SALE_DTE.Substring(6, 2);
+                            saleDate = item.SALE_DTE.Substring(0, 4) + "/" + item.SALE_DTE.Substring(4, 2) + "/" + item.SALE_DTE.Substring(6, 2);
                         }
                         HistoryOrderList.Add(new HistoryOrderItem
                         {
                             OrderStatus = item.DOCX_STS,
                             DOCX_NOX = item.DOCX_NOX,
-                            DOCX_DTE = d,
+                            DOCX_DTE = docDate,
                             STOR_CDX = item.STOR_CDX,
                             ORDX_SRC = item.ORDX_SRC,
                             ORDX_CST = item.ORDX_CST,
                             CUST_NOX = item.CUST_NOX,
                             DOCX_STS = item.DOCX_STS,
                             DOCX_RMK = item.DOCX_RMK,
-                            SALE_DTE = s
+                            SALE_DTE = saleDate
                         });
                     }
                 }
