@@ -59,8 +59,7 @@ namespace Brarinex.App.ViewModels
             try
             {
                 SelectedProduct = productLongPressed;
-                var reorderProduct = await ReorderProduct();
-                if (reorderProduct)
+                if (await ReorderProduct())
                 {
                     // The local list is changed only after the server reports success, so it stays
                     // in step with the stored order.

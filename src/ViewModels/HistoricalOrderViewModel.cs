@@ -244,8 +244,7 @@ namespace Brarinex.App.ViewModels
                     // Agent is "1" only for the Sale and Admin login types, and "0" for Customer
                     // or any unrecognised value.
                     string agent = "0";
-                    string v = Preferences.Get("LoginType", "Customer");
-                    switch (v)
+                    switch (Preferences.Get("LoginType", "Customer"))
                     {
                         case "Customer":
                             break;
