@@ -430,7 +430,7 @@ namespace Brarinex.App.ViewModels
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
     }

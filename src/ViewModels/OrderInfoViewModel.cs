@@ -772,7 +772,7 @@ namespace Brarinex.App.ViewModels
         {
             userInfoService = new CustomerService();
 
-            CustomerInfo currentCustomer = await userInfoService.GetCurrentLoginCustomer(); ;
+            CustomerInfo currentCustomer = await userInfoService.GetCurrentLoginCustomer();
 
             if (currentCustomer is null || string.IsNullOrEmpty(currentCustomer.UserName))
             {
