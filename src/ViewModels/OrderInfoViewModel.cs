@@ -430,7 +430,7 @@ namespace Brarinex.App.ViewModels
             {
                 for (int i = 0; i < dateArray.Count; i++)
                 {
-                    if ((int)dateArray[i].DayOfWeek == 0)
+                    if (dateArray[i].DayOfWeek == DayOfWeek.Sunday)
                     {
                         dateArray.RemoveAt(i);
                     }
@@ -719,21 +719,21 @@ namespace Brarinex.App.ViewModels
         //星期一...
         private string GetDateOfDayText(DateTime date)
         {
-            switch ((int)date.DayOfWeek)
+            switch (date.DayOfWeek)
             {
-                case 0:
+                case DayOfWeek.Sunday:
                     return "星期天";
-                case 1:
+                case DayOfWeek.Monday:
                     return "星期一";
-                case 2:
+                case DayOfWeek.Tuesday:
                     return "星期二";
-                case 3:
+                case DayOfWeek.Wednesday:
                     return "星期三";
-                case 4:
+                case DayOfWeek.Thursday:
                     return "星期四";
-                case 5:
+                case DayOfWeek.Friday:
                     return "星期五";
-                case 6:
+                case DayOfWeek.Saturday:
                     return "星期六";
                 default:
                     return string.Empty;
