@@ -245,7 +245,7 @@ namespace Brarinex.App.ViewModels
                                   //5.記住我
                     Record = false,
                     //6.驗證身分別   
-                    UserType = "Customer",
+                    UserType = LoginType.Customer,
                     //7.Customer.STOR_CDX
                     StoreNo = selectedCustomer.STOR_CDX,
                     //8.Customer.CUST_NOX
@@ -567,7 +567,7 @@ namespace Brarinex.App.ViewModels
 
             // Sales and admin users open on tab 1; every other user type opens on tab 0.
             // CurrentUser must resolve to a user here, or this line throws.
-            if (CurrentUser.USER_TYPE == "Sale" || CurrentUser.USER_TYPE == "Admin")
+            if (CurrentUser.USER_TYPE == LoginType.Sale || CurrentUser.USER_TYPE == LoginType.Admin)
                 return 1;
 
             return 0;

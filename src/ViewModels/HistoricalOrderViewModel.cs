@@ -244,12 +244,12 @@ namespace Brarinex.App.ViewModels
                     // Agent is "1" only for the Sale and Admin login types, and "0" for Customer
                     // or any unrecognised value.
                     string agent = "0";
-                    switch (Preferences.Get("LoginType", "Customer"))
+                    switch (Preferences.Get("LoginType", LoginType.Customer))
                     {
-                        case "Customer":
+                        case LoginType.Customer:
                             break;
-                        case "Sale":
-                        case "Admin":
+                        case LoginType.Sale:
+                        case LoginType.Admin:
                             agent = "1";
                             break;
                     }

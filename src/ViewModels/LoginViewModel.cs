@@ -360,8 +360,8 @@ namespace Brarinex.App.ViewModels
                         Preferences.Set("LoginType", first.USER_TYPE);
                         switch (first.USER_TYPE)
                         {
-                            case "Admin":
-                            case "Sale":
+                            case LoginType.Admin:
+                            case LoginType.Sale:
 
                                 IsCustomerLoginLastTime = false;
 
@@ -372,7 +372,7 @@ namespace Brarinex.App.ViewModels
                                 await GoCustomerChoicePage();
 
                                 break;
-                            case "Customer":
+                            case LoginType.Customer:
                             default:
 
                                 IsCustomerLoginLastTime = true;
