@@ -299,8 +299,8 @@ namespace Brarinex.App.ViewModels
                 if (result.HasNewVersion)
                 {
                     string strUrl = "";
-                    if (Device.RuntimePlatform == "Android") strUrl = result.GooglePlayUrl;
-                    else if (Device.RuntimePlatform == "iOS") strUrl = result.AppStoreUrl;
+                    if (Device.RuntimePlatform == Device.Android) strUrl = result.GooglePlayUrl;
+                    else if (Device.RuntimePlatform == Device.iOS) strUrl = result.AppStoreUrl;
                     if (string.IsNullOrWhiteSpace(strUrl))
                     {
                         await Application.Current.MainPage.DisplayAlert("提醒", "請至下載商店更新程式", "關閉");
