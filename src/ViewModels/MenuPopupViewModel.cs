@@ -13,7 +13,7 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class MenuPopupViewModel : ViewModelBase
     {
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         public Command MenuCloseCommand { get; set; }
 
@@ -71,9 +71,9 @@ namespace Brarinex.App.ViewModels
         /// </summary>
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            var data = await userInfoService.GetCurrentLoginCustomer();
+            var data = await customerService.GetCurrentLoginCustomer();
 
             // A missing record or empty name shows as an empty string rather than null.
             if(data == null || string.IsNullOrEmpty(data.UserName))

@@ -17,7 +17,7 @@ namespace Brarinex.App.ViewModels
     {
         
 
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         public ObservableRangeCollection<Model.Message> MessageList { get; set; }
 
@@ -267,9 +267,9 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            var data = await userInfoService.GetCurrentLoginCustomer();
+            var data = await customerService.GetCurrentLoginCustomer();
 
             if (data == null || string.IsNullOrEmpty(data.UserName))
             {

@@ -16,7 +16,7 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class OrderEditViewModel : ViewModelBase
     {
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         #region Attributes
 
@@ -263,9 +263,9 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            var currentCustomer = await userInfoService.GetCurrentLoginCustomer();
+            var currentCustomer = await customerService.GetCurrentLoginCustomer();
 
             if (currentCustomer != null && !string.IsNullOrEmpty(currentCustomer.UserName))
             {

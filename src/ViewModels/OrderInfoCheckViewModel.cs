@@ -12,7 +12,7 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class OrderInfoCheckViewModel : ViewModelBase
     {
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         public AsyncCommand BackAndCancelOrderCommand { get; set; }
         public AsyncCommand OrderConfirmCommand { get; set; }
@@ -203,9 +203,9 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            var currentCustomer = await userInfoService.GetCurrentLoginCustomer();
+            var currentCustomer = await customerService.GetCurrentLoginCustomer();
 
             if (currentCustomer != null && !string.IsNullOrEmpty(currentCustomer.UserName))
             {
