@@ -164,7 +164,7 @@ namespace Brarinex.App.ViewModels
                 // A null reply skips opening the edit popup and only closes this one.
                 var response = await ApiService.PostApiAsyncObjectResponse<string>("api/Order/postBeginEditOrder", requestData);
 
-                if (response != null && response != null)
+                if (response != null)
                 {
                     await HideLoading();
                     var details = new List<HistoryOrderDetailInfo>();
@@ -260,7 +260,7 @@ namespace Brarinex.App.ViewModels
 
                     var response = await ApiService.PostApiAsyncObjectResponse<IEnumerable<HistoryOrderDetailInfo>>("api/HistoryOrder/postHistoryOrderDetailByDocxNox", requestData);
 
-                    if (response != null && response != null)
+                    if (response != null)
                     {
                         // The cast requires the deserialized IEnumerable to be a List; any other
                         // runtime type throws and ends up in the catch below.

@@ -95,7 +95,7 @@ namespace Brarinex.App.ViewModels
                 // ConfigureAwait(false) lets the rest run off the UI thread, which is why the
                 // alerts after it are posted with Device.BeginInvokeOnMainThread.
                 var contentResult = await ApiService.PostApiAsyncObjectResponse<string>("api/Customer/postResetPW", apiRequest).ConfigureAwait(false);
-                if (contentResult != null && contentResult != null)
+                if (contentResult != null)
                 {
                     // Only a reply equal to "success", in any letter case, counts as a reset; any
                     // other text is shown as a failure.

@@ -288,7 +288,7 @@ namespace Brarinex.App.ViewModels
 
                 var result = await ApiService.PostApiAsyncObjectResponse<string>("api/Quote/postQuoteProductOrder", listRequest);
 
-                if (result != null && result != null)
+                if (result != null)
                 {
                     // Success is judged by the reply text containing "報價成功"; that text is returned
                     // as the quotation number shown on the finish page.

@@ -168,7 +168,7 @@ namespace Brarinex.App.ViewModels
                 // failure.
                 var result = await ApiService.PostApiAsyncObjectResponse<IEnumerable<RglCateModel>>("api/Product/postSetCategories", requestList);
 
-                if (result == null || result == null)
+                if (result == null)
                 {
                     await Application.Current.MainPage.DisplayAlert("錯誤", "設定失敗", "關閉");
                     return;
