@@ -253,10 +253,7 @@ namespace Brarinex.App.ViewModels
             {
                 if (PopupNavigation.Instance.PopupStack.Count > 0)
                 {
-                    if (PopupNavigation.Instance.PopupStack.Count > 0)
-                    {
-                        await PopupNavigation.Instance.PopAllAsync(true);
-                    }
+                    await PopupNavigation.Instance.PopAllAsync(true);
                 }
             }
         }
