@@ -59,9 +59,9 @@ namespace Brarinex.App.ViewModels
                 // Status X, P or 1 in any letter case marks the order as closed to changes; every
                 // other status, including null or empty, is editable.
                 if (!string.IsNullOrEmpty(orderItem.DOCX_STS) &&
-                    ((orderItem.DOCX_STS).ToString().ToUpper().Equals("X") ||
-                     (orderItem.DOCX_STS).ToString().ToUpper().Equals("P") ||
-                     (orderItem.DOCX_STS).ToString().ToUpper().Equals("1")))
+                    (orderItem.DOCX_STS.ToUpper().Equals("X") ||
+                     orderItem.DOCX_STS.ToUpper().Equals("P") ||
+                     orderItem.DOCX_STS.ToUpper().Equals("1")))
                 {
                     IsOrderStatusCanEdit = false;
                     IsOrderStatusCanceled = true;
