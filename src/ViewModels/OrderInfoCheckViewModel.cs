@@ -153,9 +153,6 @@ namespace Brarinex.App.ViewModels
         {
             if (currentOrderNo != null)
             {
-                var lOrderNo = currentOrderNo;
-                var dateOfOrder = theDateOfOrder;
-
                 var shoppingCartMainService = new ShoppingCartMainService();
                 var shoppingCartDetailService = new ShoppingCartDetailService();
                 await shoppingCartDetailService.Clear();
@@ -163,7 +160,7 @@ namespace Brarinex.App.ViewModels
 
                 await HideLoading();
 
-                await Application.Current.MainPage.Navigation.PushAsync(new OrderCompletePage(lOrderNo, dateOfOrder, false));
+                await Application.Current.MainPage.Navigation.PushAsync(new OrderCompletePage(currentOrderNo, theDateOfOrder, false));
             }
             else
             {
