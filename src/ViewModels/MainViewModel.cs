@@ -191,13 +191,13 @@ namespace Brarinex.App.ViewModels
             try
             {
                 // With no customer id loaded, the signed-in user's GUID is sent instead.
-                var paramX = new CheckPopNewsRequest()
+                var param = new CheckPopNewsRequest()
                 {
                     CUST_ID = this.custId ?? CurrentUser.USER_GUID
 
                 };
 
-                CheckPopNewsResponse result = await ApiService.PostApiAsyncObjectResponse<CheckPopNewsResponse>("api/Login/postCheckPopNews", paramX);
+                CheckPopNewsResponse result = await ApiService.PostApiAsyncObjectResponse<CheckPopNewsResponse>("api/Login/postCheckPopNews", param);
 
                 if (result != null && result.HasPopNews)
                 {
@@ -208,7 +208,7 @@ namespace Brarinex.App.ViewModels
                         MSG_TITLE = result.PopNews.TITLE,
                         MSG_BODY = result.PopNews.CONTENT,
                         UP_DATE = result.PopNews.UPDATE_TIME.Value.ToString("yyyy/MM/dd"),
-                        CUST_NOX = paramX.CUST_ID,
+                        CUST_NOX = param.CUST_ID,
                         MSG_ID = result.PopNews.POPNEWS_GUID
                     };
                     await PopupNavigation.Instance.PushAsync(new PopNewsPopupPage(newMsg), true);
