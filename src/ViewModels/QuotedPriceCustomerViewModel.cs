@@ -160,7 +160,7 @@ namespace Brarinex.App.ViewModels
                 if (CurrentUser == null)
                     await GetCurrentUser();
 
-                GetCustomerListRequest getQuotedPriceProduct = new GetCustomerListRequest()
+                GetCustomerListRequest request = new GetCustomerListRequest()
                 {
                     SALE_MAN = CurrentUser?.ACCOUNT,
                     PAGEINDEX = PageIndex.ToString(),
@@ -172,7 +172,7 @@ namespace Brarinex.App.ViewModels
                     this.AllCustomerList.Clear();
                 }
 
-                var apiResult = await ApiService.PostApiAsyncObjectResponse<IEnumerable<CustomerListItem>>("api/Quote/postSalNoxQuote", getQuotedPriceProduct);
+                var apiResult = await ApiService.PostApiAsyncObjectResponse<IEnumerable<CustomerListItem>>("api/Quote/postSalNoxQuote", request);
                 if (apiResult != null && apiResult is IEnumerable<CustomerListItem> apiList)
                 {
                     // The as-cast yields null unless the response is a List, and a foreach over
