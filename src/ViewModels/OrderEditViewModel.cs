@@ -16,7 +16,7 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class OrderEditViewModel : ViewModelBase
     {
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         #region Attributes
 
@@ -253,19 +253,16 @@ namespace Brarinex.App.ViewModels
             {
                 if (PopupNavigation.Instance.PopupStack.Count > 0)
                 {
-                    if (PopupNavigation.Instance.PopupStack.Count > 0)
-                    {
-                        await PopupNavigation.Instance.PopAllAsync(true);
-                    }
+                    await PopupNavigation.Instance.PopAllAsync(true);
                 }
             }
         }
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            var currentCustomer = await userInfoService.GetCurrentLoginCustomer();
+            var currentCustomer = await customerService.GetCurrentLoginCustomer();
 
             if (currentCustomer != null && !string.IsNullOrEmpty(currentCustomer.UserName))
             {

@@ -12,7 +12,7 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class OrderInfoCheckViewModel : ViewModelBase
     {
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         public AsyncCommand BackAndCancelOrderCommand { get; set; }
         public AsyncCommand OrderConfirmCommand { get; set; }
@@ -153,9 +153,6 @@ namespace Brarinex.App.ViewModels
         {
             if (currentOrderNo != null)
             {
-                var lOrderNo = currentOrderNo;
-                var dateOfOrder = theDateOfOrder;
-
                 var shoppingCartMainService = new ShoppingCartMainService();
                 var shoppingCartDetailService = new ShoppingCartDetailService();
                 await shoppingCartDetailService.Clear();
@@ -163,7 +160,7 @@ namespace Brarinex.App.ViewModels
 
                 await HideLoading();
 
-                await Application.Current.MainPage.Navigation.PushAsync(new OrderCompletePage(lOrderNo, dateOfOrder, false));
+                await Application.Current.MainPage.Navigation.PushAsync(new OrderCompletePage(currentOrderNo, theDateOfOrder, false));
             }
             else
             {
@@ -203,9 +200,9 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            var currentCustomer = await userInfoService.GetCurrentLoginCustomer();
+            var currentCustomer = await customerService.GetCurrentLoginCustomer();
 
             if (currentCustomer != null && !string.IsNullOrEmpty(currentCustomer.UserName))
             {
