@@ -32,7 +32,7 @@ namespace Brarinex.App
             });
         }
 
-        private void UpdateOderList()
+        private void UpdateOrderList()
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -55,7 +55,7 @@ namespace Brarinex.App
             // behind is neither kept alive nor reloaded by later messages.
             MessagingCenter.Subscribe<App>(this, "UpdateHistoryOrderList", (App sender) =>
             {
-                UpdateOderList();
+                UpdateOrderList();
             });
 
             MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (App sender) =>
@@ -71,7 +71,7 @@ namespace Brarinex.App
 
             await viewModel.GetCurrentCustomer();
 
-            UpdateOderList();
+            UpdateOrderList();
         }
 
         protected override void OnDisappearing()
