@@ -99,8 +99,7 @@ namespace Brarinex.App
         /// <summary>
         /// The field is assigned in InitializeComponent. Until that method has run, it is null.
         /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private global::Xamarin.Forms.Picker picker;
+        private Picker picker;
 
         private sealed partial class HistoryOrderItemTemplate
         {
