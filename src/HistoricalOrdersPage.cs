@@ -193,17 +193,17 @@ namespace Brarinex.App
 			summaryLayout.Children.Add(summaryFlexLayout);
 
 			// Query form
-			var orderGidView = new Grid ();
-			orderGidView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			orderGidView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			orderGidView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-			orderGidView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			var orderGridView = new Grid ();
+			orderGridView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			orderGridView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			orderGridView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			orderGridView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 			// The label column is fixed at 70 units so every field lines up; the second column
 			// takes the remaining width.
-			orderGidView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(70) });
-			orderGidView.ColumnDefinitions.Add(new ColumnDefinition ());
+			orderGridView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(70) });
+			orderGridView.ColumnDefinitions.Add(new ColumnDefinition ());
 
-			orderGidView.Children.Add(new Label
+			orderGridView.Children.Add(new Label
 			{
 				Text = "商品名稱",
 				FontSize = 13d,
@@ -218,9 +218,9 @@ namespace Brarinex.App
 				TextColor = Color.Black
 			};
 			productNameEntry.SetBinding(Entry.TextProperty, "QueryProductName");
-			orderGidView.Children.Add(productNameEntry, 1, 0);
+			orderGridView.Children.Add(productNameEntry, 1, 0);
 
-			orderGidView.Children.Add(new Label
+			orderGridView.Children.Add(new Label
 			{
 				Text = "下單起始日",
 				FontSize = 13d,
@@ -232,9 +232,9 @@ namespace Brarinex.App
 			// The start and end dates are bound with no check between them, so an end date earlier
 			// than the start date is passed on as entered.
 			startDatePicker.SetBinding(DatePicker.DateProperty, "QueryStartDateTime");
-			orderGidView.Children.Add(startDatePicker, 1, 1);
+			orderGridView.Children.Add(startDatePicker, 1, 1);
 
-			orderGidView.Children.Add(new Label
+			orderGridView.Children.Add(new Label
 			{
 				Text = "下單結束日",
 				FontSize = 13d,
@@ -244,9 +244,9 @@ namespace Brarinex.App
 
 			var endDatePicker = new DatePicker { FontSize = 13d };
 			endDatePicker.SetBinding(DatePicker.DateProperty, "QueryEndDateTime");
-			orderGidView.Children.Add(endDatePicker, 1, 2);
+			orderGridView.Children.Add(endDatePicker, 1, 2);
 
-			orderGidView.Children.Add(new Label
+			orderGridView.Children.Add(new Label
 			{
 				Text = "訂單狀態",
 				FontSize = 13d,
@@ -267,7 +267,7 @@ namespace Brarinex.App
 			// Each status is shown through its Status property, while SelectedOrderStatus receives
 			// the whole item.
 			picker.ItemDisplayBinding = new Binding("Status");
-			orderGidView.Children.Add(picker, 1, 3);
+			orderGridView.Children.Add(picker, 1, 3);
 
 			var queryLabel = new Label
 			{
@@ -341,7 +341,7 @@ namespace Brarinex.App
 			((IDataTemplate)historyOrderTemplate).LoadTemplate = templateLoader.LoadDataTemplate;
 			historyOrderView.ItemTemplate = historyOrderTemplate;
 
-			listLayout.Children.Add(orderGidView);
+			listLayout.Children.Add(orderGridView);
 			listLayout.Children.Add(queryBgView);
 			listLayout.Children.Add(historyOrderView);
 
