@@ -5,7 +5,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Brarinex.App
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MenuPopupPage : PopupPage
     {
         private MenuPopupViewModel viewModel;
