@@ -37,10 +37,10 @@ namespace Brarinex.App
         /// </summary>
         protected override async void OnAppearing()
         {
-            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", new Action<App>((sender) =>
+            MessagingCenter.Subscribe<App>(this, "ShoppingCartClosed", (sender) =>
             {
                 this.UpdateCartCount();
-            }));
+            });
             viewModel.CheckCanEditDeliveryDays();
             base.OnAppearing();
             await viewModel.ClearQuoteCart();
