@@ -64,10 +64,10 @@ namespace Brarinex.App.Service
                 else if (response.StatusCode == HttpStatusCode.BadRequest)
                 {
                     var result = await response.Content.ReadAsStringAsync();
-                    var ex = JsonConvert.DeserializeObject<BadRequestResponse>(result);
+                    var error = JsonConvert.DeserializeObject<BadRequestResponse>(result);
                     // A 400 body is expected to carry a "message" field. That text becomes the
                     // exception message.
-                    throw new Exception(ex.message);
+                    throw new Exception(error.message);
                 }
                 throw new Exception(Constants.ApiErrorMessage);
             }
