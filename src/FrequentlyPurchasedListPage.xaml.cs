@@ -17,29 +17,29 @@ namespace Brarinex.App
 
 			// The last entry, "全部", sits in the same list as the other categories and is not
 			// treated differently here.
-			List<FoosModel> cats = new List<FoosModel>()
+			List<CategoryOption> cats = new List<CategoryOption>()
 			{
-				new FoosModel()
+				new CategoryOption()
 				{
 					Name = "內場"
 				},
-					new FoosModel()
+					new CategoryOption()
 				{
 					Name = "外場"
 				},
-					new FoosModel()
+					new CategoryOption()
 				{
 					Name = "吧檯"
 				},
-					new FoosModel()
+					new CategoryOption()
 				{
 					Name = "非食材"
 				},
-					new FoosModel()
+					new CategoryOption()
 				{
 					Name = "儲藏室"
 				},
-					new FoosModel()
+					new CategoryOption()
 				{
 					Name = "全部"
 				}

@@ -94,7 +94,7 @@ namespace Brarinex.App
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Runs on every keystroke in any row's quantity entry.
-            viewModel.ProductCountChandCommand((sender as Entry)?.BindingContext as Model.Product);
+            viewModel.ProductCountChanged((sender as Entry)?.BindingContext as Model.Product);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Brarinex.App
         async Task TimeoutBackPress(CancellationTokenSource source)
         {
             await Task.Delay(TimeSpan.FromMinutes(30),source.Token);
-            await viewModel.BackPressdAndOrderCancelCommand.ExecuteAsync();
+            await viewModel.BackPressedAndOrderCancelCommand.ExecuteAsync();
 
         }
     }

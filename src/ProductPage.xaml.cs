@@ -82,7 +82,7 @@ namespace Brarinex.App
 
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            this.viewModel.ProductCountChandCommand((sender as Entry)?.BindingContext as Product);
+            this.viewModel.ProductCountChanged((sender as Entry)?.BindingContext as Product);
         }
     }
 }

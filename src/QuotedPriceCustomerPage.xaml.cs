@@ -27,7 +27,7 @@ namespace Brarinex.App
             InitializeComponent();
             viewModel = new QuotedPriceCustomerViewModel();
             BindingContext = viewModel;
-            viewModel.GetCusomers();
+            viewModel.GetCustomers();
         }
 
         /// <summary>

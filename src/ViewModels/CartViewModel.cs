@@ -24,7 +24,7 @@ namespace Brarinex.App.ViewModels
         public MvvmHelpers.Commands.Command<Product> ReduceCommand { get; set; }
         public MvvmHelpers.Commands.Command<Product> RemoveFromCartCommand { get; set; }
 
-        CustomerService userInfoService;
+        CustomerService customerService;
 
         private bool isCanSave;
 
@@ -310,8 +310,8 @@ namespace Brarinex.App.ViewModels
         #region 顯示新增購物車人員
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
-            var customerInfo = await userInfoService.GetCurrentLoginCustomer();
+            customerService = new CustomerService();
+            var customerInfo = await customerService.GetCurrentLoginCustomer();
 
             // A missing customer and a blank name both show as an empty string, so the binding
             // never gets null.

@@ -19,7 +19,7 @@ namespace Brarinex.App.ViewModels
 {
     public class HistoricalOrderViewModel : ViewModelBase
     {
-        private CustomerService userInfoService;
+        private CustomerService customerService;
         private bool IsNoDataToLoad;
         private string queryProductName;
         private HistoryOrderItem editItem;
@@ -566,8 +566,8 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
-            var user = await userInfoService.GetCurrentLoginCustomer();
+            customerService = new CustomerService();
+            var user = await customerService.GetCurrentLoginCustomer();
             if (user != null && !string.IsNullOrEmpty(user.UserName))
                 UserName = user.UserName;
             else

@@ -25,7 +25,7 @@ namespace Brarinex.App.ViewModels
 
         public Command MessagePageCommand { get; set; }
 
-        public Command UserInfoPagCommand { get; set; }
+        public Command UserInfoPageCommand { get; set; }
 
         public MainViewModel()
         {
@@ -34,7 +34,7 @@ namespace Brarinex.App.ViewModels
             ProductPageCommand = new Command(GoProductPage);
             HistoricalOrdersPageCommand = new Command(GoHistoricalOrdersPage);
             MessagePageCommand = new Command(GoMessagePage);
-            UserInfoPagCommand = new Command(GoUserInfoPage);
+            UserInfoPageCommand = new Command(GoUserInfoPage);
 
         }
 

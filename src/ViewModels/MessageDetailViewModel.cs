@@ -13,13 +13,13 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class MessageDetailViewModel : ViewModelBase
     {
-        public MvvmHelpers.Commands.Command ClosePupupCommand { get; set; }
+        public MvvmHelpers.Commands.Command ClosePopupCommand { get; set; }
 
         private Model.Message currentMessage { get; set; }
 
         public MessageDetailViewModel(Model.Message msg)
         {
-            this.ClosePupupCommand = new MvvmHelpers.Commands.Command(ClosePopup);
+            this.ClosePopupCommand = new MvvmHelpers.Commands.Command(ClosePopup);
 
             // A null message closes the popup at once and leaves the display fields unset.
             if (msg == null)

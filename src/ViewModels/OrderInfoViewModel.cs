@@ -29,7 +29,7 @@ namespace Brarinex.App.ViewModels
         /// both lists must be cleared and refilled together.
         /// </summary>
         public List<DateTime> dateList;
-        CustomerService userInfoService;
+        CustomerService customerService;
         private string RESTDAY_SEND;
         private string PREX_DAY;
         private string WEEK_DAYS;
@@ -42,7 +42,7 @@ namespace Brarinex.App.ViewModels
 
         public AsyncCommand SaveOrderCommand { get; set; }
 
-        public AsyncCommand BackPressdAndOrderCancelCommand { get; set; }
+        public AsyncCommand BackPressedAndOrderCancelCommand { get; set; }
 
         private string selectedDateText;
         public string SelectedDateText
@@ -123,7 +123,7 @@ namespace Brarinex.App.ViewModels
             UndevDayList = new ObservableRangeCollection<string>();
             dateList = new List<DateTime>();
             SaveOrderCommand = new AsyncCommand(SaveOrder);
-            BackPressdAndOrderCancelCommand = new AsyncCommand(BackPressedAndOrderCancel);
+            BackPressedAndOrderCancelCommand = new AsyncCommand(BackPressedAndOrderCancel);
             // One Token per view model, so repeated create attempts from the same page post the
             // same token.
             Token = Guid.NewGuid().ToString();
@@ -770,9 +770,9 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
+            customerService = new CustomerService();
 
-            CustomerInfo currentCustomer = await userInfoService.GetCurrentLoginCustomer();
+            CustomerInfo currentCustomer = await customerService.GetCurrentLoginCustomer();
 
             if (currentCustomer is null || string.IsNullOrEmpty(currentCustomer.UserName))
             {

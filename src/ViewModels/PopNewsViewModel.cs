@@ -35,7 +35,7 @@ namespace Brarinex.App.ViewModels
             set => SetProperty(ref messageContent, value);
         }
 
-        public MvvmHelpers.Commands.Command ClosePupupCommand { get; set; }
+        public MvvmHelpers.Commands.Command ClosePopupCommand { get; set; }
 
         /// <summary>
         /// A null message closes the popup at once and still posts a read record, which then fails
@@ -43,7 +43,7 @@ namespace Brarinex.App.ViewModels
         /// </summary>
         public PopNewsViewModel(Message msg)
         {
-            ClosePupupCommand = new MvvmHelpers.Commands.Command(ClosePopup);
+            ClosePopupCommand = new MvvmHelpers.Commands.Command(ClosePopup);
 
             if (msg == null)
             {

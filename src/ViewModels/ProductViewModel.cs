@@ -21,7 +21,7 @@ namespace Brarinex.App.ViewModels
     /// </summary>
     public class ProductViewModel : ViewModelBase
     {
-        private CustomerService userInfoService;
+        private CustomerService customerService;
         public ObservableRangeCollection<Product> Products { get; set; }
         public ObservableRangeCollection<ProductCategory> DisplayProductCategoryList { get; set; }
         /// <summary>
@@ -116,7 +116,7 @@ namespace Brarinex.App.ViewModels
         /// Writes the quantity the user entered into the cart line of the product typed in. Nothing
         /// happens when the product is not in the cart.
         /// </summary>
-        public async void ProductCountChandCommand(Product p)
+        public async void ProductCountChanged(Product p)
         {
             if (p == null)
             {
@@ -674,8 +674,8 @@ namespace Brarinex.App.ViewModels
 
         public async Task ShowCurrentUser()
         {
-            userInfoService = new CustomerService();
-            var customer = await userInfoService.GetCurrentLoginCustomer();
+            customerService = new CustomerService();
+            var customer = await customerService.GetCurrentLoginCustomer();
 
             if (customer == null)
             {

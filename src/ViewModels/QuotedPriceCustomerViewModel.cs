@@ -53,8 +53,8 @@ namespace Brarinex.App.ViewModels
         /// </summary>
         public void CheckCanEditDeliveryDays()
         {
-            string loginType = Preferences.Get("LoginType", "Customer");
-            if (loginType.Equals("Sale"))
+            string loginType = Preferences.Get("LoginType", LoginType.Customer);
+            if (loginType.Equals(LoginType.Sale))
             {
                 CanEditDeliveryDays = true;
             }
@@ -80,7 +80,7 @@ namespace Brarinex.App.ViewModels
                 PageIndex = 0;
                 IsNoDataToLoad = false;
                 this.AllCustomerList.Clear();
-                await GetCusomers();
+                await GetCustomers();
             }
         }
 
@@ -131,7 +131,7 @@ namespace Brarinex.App.ViewModels
             // The page index advances before the request; GetSalNoxQuote puts it back when the
             // request fails, so that page is asked for again.
             PageIndex++;
-            await GetCusomers();
+            await GetCustomers();
             IsBusy = false;
         }
 
@@ -237,7 +237,7 @@ namespace Brarinex.App.ViewModels
             }
         }
 
-        public async Task GetCusomers()
+        public async Task GetCustomers()
         {
             await ShowLoading();
 

@@ -41,14 +41,14 @@ namespace Brarinex.App.ViewModels
             get { return userName; }
             set { SetProperty(ref userName, value); }
         }
-        private string userPhome;
+        private string userPhone;
         /// <summary>
         /// 客戶手機號碼欄位
         /// </summary>
-        public string UserPhome
+        public string UserPhone
         {
-            get { return userPhome; }
-            set { SetProperty(ref userPhome, value); }
+            get { return userPhone; }
+            set { SetProperty(ref userPhone, value); }
         }
 
         public ResetCustomerPWViewModel(Customer customer)
@@ -63,7 +63,7 @@ namespace Brarinex.App.ViewModels
                 // The account shown is the store code followed by the customer number, used again
                 // in the success message.
                 UserAcc = SelectedCustomer.STOR_CDX + SelectedCustomer.CUST_NOX;
-                UserPhome = SelectedCustomer.MOBI_PHE;
+                UserPhone = SelectedCustomer.MOBI_PHE;
             }
         }
 
@@ -77,19 +77,19 @@ namespace Brarinex.App.ViewModels
             {
                 // Phone rule: exactly 10 characters starting with "09"; any other value is
                 // rejected before the request is sent.
-                if (string.IsNullOrEmpty(UserPhome))
+                if (string.IsNullOrEmpty(UserPhone))
                 {
                     await Application.Current.MainPage.DisplayAlert("錯誤", "請重新確認客戶手機號碼", "關閉");
                     return;
                 }
-                else if (UserPhome.Length != 10 || !UserPhome.StartsWith("09"))
+                else if (UserPhone.Length != 10 || !UserPhone.StartsWith("09"))
                 {
                     await Application.Current.MainPage.DisplayAlert("錯誤", "請輸入正確的手機號碼格式", "關閉");
                     return;
                 }
                 var apiRequest = new ResetCustomerPWRequest()
                 {
-                    PHONE = UserPhome,
+                    PHONE = UserPhone,
                     CUST_ID = SelectedCustomer.CUST_ID
                 };
                 // ConfigureAwait(false) lets the rest run off the UI thread, which is why the

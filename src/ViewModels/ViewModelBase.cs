@@ -94,21 +94,21 @@ namespace Brarinex.App.ViewModels
         {
             // When no LoginType has been stored, the user is treated as a customer. An unknown
             // value also falls through to the customer case.
-            var loginType = Preferences.Get("LoginType", "Customer");
+            var loginType = Preferences.Get("LoginType", LoginType.Customer);
 
             switch (loginType)
             {
-                case "Admin":
+                case LoginType.Admin:
                     IsAdminLogin = true;
                     IsSaleLogin = false;
                     IsCustomerLogin = false;
                     break;
-                case "Sale":
+                case LoginType.Sale:
                     IsAdminLogin = false;
                     IsSaleLogin = true;
                     IsCustomerLogin = false;
                     break;
-                case "Customer":
+                case LoginType.Customer:
                 default:
                     IsAdminLogin = false;
                     IsSaleLogin = false;

@@ -3,7 +3,7 @@ namespace Brarinex.App.Model
     /// <summary>
     /// ToString returns Name so pickers and lists show the name.
     /// </summary>
-    public class FoosModel
+    public class CategoryOption
     {
         public string Name { get; set; }
 
